@@ -4,7 +4,6 @@ using System.IO;
 using System.Xml;
 using SELBERO.DTM.BusinessObject;
 using SELBERO.DTM.General;
-using SELBERO.DTM.UI;
 
 namespace SELBERO.DTM.DeviceDescription
 {

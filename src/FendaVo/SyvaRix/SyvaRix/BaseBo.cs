@@ -17,11 +17,9 @@ using SELBERO.Language;
 using SELBERO.DTM.DeviceDescription;
 using SELBERO.DTM.Validation;
 using SELBERO.DTM.Communication;
-using SELBERO.DTM.InstanceDataAccess;
 using SELBERO.DTM.SingleDataAccess;
 using SELBERO.DTM.SingleDataAccess.Data;
 using SELBERO.DTM.Printing;
-using DateAndTimeHandling;
 
 
 namespace SELBERO.DTM.BusinessObject
@@ -129,7 +127,7 @@ namespace SELBERO.DTM.BusinessObject
 			{
 				if (m_DianavLoc==null)
 				{
-					m_DianavLoc= new DianavLoc(DtmDataPath);
+					m_DianavLoc= new DianavLoc(DataPath);
 				}
 			}
 		}

@@ -1,7 +1,6 @@
 using System;
 using System.Data.SqlClient;
 
-using Jigfdt.fdt100;
 
 using CWGenericBase;
 

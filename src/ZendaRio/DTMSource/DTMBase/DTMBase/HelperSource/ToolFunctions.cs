@@ -13,7 +13,7 @@ using System.Globalization;
 
 namespace SELBERO.DTM.General
 {
-    public class ToolFunctions
+    public static class ToolFunctions
     {
 
         #region Consts and imports
@@ -370,7 +370,7 @@ namespace SELBERO.DTM.General
         /// </summary>
         /// <param name="data">Eingangsdatenwert</param>
         /// <returns>Int-Ergebnis</returns>
-        public static int ToInt(object data)
+        public static int ToInt(this object data)
         {
             int result = 0;
 
@@ -497,7 +497,7 @@ namespace SELBERO.DTM.General
         /// </summary>
         /// <param name="data">Eingangsdatenwert</param>
         /// <returns>Float-Ergebnis</returns>
-        public static float ToFloat(object data)
+        public static float ToFloat(this object data)
         {
             float result = 0;
             try
@@ -516,7 +516,7 @@ namespace SELBERO.DTM.General
         /// </summary>
         /// <param name="data">Eingangsdatenwert</param>
         /// <returns>Float-Ergebnis</returns>
-        public static float ToUltraFloat(string data)
+        public static float ToUltraFloat(this string data)
         {
             float result = 0;
             try
@@ -705,7 +705,7 @@ namespace SELBERO.DTM.General
             return result.Trim();
         }
 
-        public static string GetLabel(PacResource resource, string scope, string entryname, string defvalue, string filldata, bool doxmltagging)
+        public static string GetLabel(this PacResource resource, string scope, string entryname, string defvalue, string filldata, bool doxmltagging)
         {
             string result = "";
             int i;
@@ -764,7 +764,7 @@ namespace SELBERO.DTM.General
         /// <param name="resource">resource container</param>
         /// <param name="menustr">entry-name</param>
         /// <returns>associated resource-string</returns>
-        public static string GetLabel(PacResource resource, string menustr)
+        public static string GetLabel(this PacResource resource, string menustr)
         {
             string result = "";
             result = GetLabel(resource, menustr, "#" + menustr + "#", true);

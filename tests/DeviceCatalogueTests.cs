@@ -1,0 +1,54 @@
+using System.IO;
+using System.Text;
+using System.Xml;
+using SELBERO.DTM.DeviceDescription;
+using Xunit;
+
+namespace Tests
+{
+    public class DeviceCatalogueTests
+    {
+        [Fact]
+        public void Devicelist_is_read_into_descriptors_and_saved_back()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "catalogue-" + Path.GetRandomFileName());
+            Directory.CreateDirectory(path);
+            File.WriteAllText(Path.Combine(path, "Devicelist.xml"),
+                "<DEVICELIST>" +
+                "<DEVICE ID='' Name='Pump A' DevicePartnumber='PA-1' DefValues='a.txt' RangeValues='a.xml' Active='1' Vendor='Acme' VersionDate='2024-05-01' Group='Pumps'/>" +
+                "<DEVICE ID='' Name='Pump B' DefValues='b.txt' Active='1'/>" +
+                "<DEVICE ID='' Name='Old pump' Active='0'/>" +
+                "</DEVICELIST>");
+
+            using (DeviceDescriptorList active = new DeviceDescriptorList(path, null, true))
+            using (DeviceDescriptorList all = new DeviceDescriptorList(path, "Devicelist.xml", false))
+            {
+                Assert.Equal(new[] { "Pump A", "Pump B" }, active.GetDeviceNameList());
+                Assert.Equal(3, all.Count);
+                Assert.Null(active.GetDescriptionByName("Old pump"));
+                Assert.Null(active.GetDescriptionByName("Unknown"));
+
+                DeviceDescriptor pump = active.GetDescriptionByName("Pump A");
+                Assert.Equal("PA-1", pump.DevicePartnumber);
+                Assert.Equal(Path.Combine(path, "a.txt"), pump.DefFilename);
+                Assert.Equal(Path.Combine(path, "a.xml"), pump.RangeFilename);
+                Assert.Equal("Acme", pump.Vendor);
+                Assert.Equal("Pumps", pump.Group);
+                Assert.Equal(2024, pump.VersionDate.Value.Year);
+
+                StringBuilder saved = new StringBuilder();
+                using (XmlTextWriter writer = new XmlTextWriter(new StringWriter(saved)))
+                {
+                    pump.Save(writer);
+                }
+                XmlDocument doc = new XmlDocument();
+                doc.LoadXml(saved.ToString());
+                DeviceDescriptor reread = new DeviceDescriptor(doc.DocumentElement, path, "");
+                Assert.Equal("Pump A", reread.DeviceName);
+                Assert.Equal("2024-05-01", doc.DocumentElement.GetAttribute("VersionDate"));
+                Assert.Equal("a.txt", doc.DocumentElement.GetAttribute("DefValues"));
+            }
+            Assert.Equal(0, new DeviceDescriptorList(Path.Combine(path, "missing"), null, true).Count);
+        }
+    }
+}
