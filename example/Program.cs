@@ -1,0 +1,64 @@
+using System;
+using System.Threading;
+using CWBaseDefinitions;
+using CWGenericBase;
+using StandIns;
+
+namespace Example
+{
+    /// <summary>Does the FDT frame's part for the pump DTM and prints what each job returned.</summary>
+    public static class Program
+    {
+        private static void Show(string job, object result)
+        {
+            Console.WriteLine(job + ": " + result);
+        }
+
+        public static void Main()
+        {
+            FrameContainer frame = new FrameContainer();
+            PumpDtm dtm = new PumpDtm(PumpDtm.DefaultDataPath);
+            frame.Load(dtm, "PUMP_1");
+            dtm.InitNew("Pump A");
+            PumpBo bo = dtm.Bo;
+
+            Show("2 device", bo.DeviceDescriptor.DeviceName + ", flow " + bo.GetObject(DATASET.WRITE, PumpBo.VarFlow).Value
+                + ", validator " + (bo.Validator != null));
+
+            bo.WriteGUIValue(DATASET.WRITE, PumpBo.VarFlow, 30f);
+            Show("3 changed after GUI write", bo.DeviceParameterChanged());
+            bo.ResetAllValuesToDefault("");
+            Show("3 flow after reset / default", bo.GetObject(DATASET.WRITE, PumpBo.VarFlow).Value + " / " + bo.GetVariableDefaultValue("VarFlow"));
+
+            CWGenericDataType validation = bo.GetObject(DATASET.WRITE, PumpBo.VarValidation);
+            validation.AddDelegate(changed => { if (changed.String.StartsWith("UPDATE:")) Show("4 answer", changed.String); });
+            bo.WriteGUIValue(DATASET.WRITE, PumpBo.VarValidation, "1:VarFlow=150");
+            Show("4 last fail", bo.GetObject(DATASET.WRITE, PumpBo.VarLastFail).Value);
+            bo.WriteGUIValue(DATASET.WRITE, PumpBo.VarValidation, "2:VarHigh=40|VarLow=10");
+            Show("4 last fail", bo.GetObject(DATASET.WRITE, PumpBo.VarLastFail).Value);
+            Show("4 frame messages", string.Join(" / ", frame.ErrorMessages));
+
+            Show("5 message", bo.GetLangStringMsg("MsgSaved", "Pump A|disk"));
+            Show("5 unknown message", bo.GetLangStringMsg("MsgNone", ""));
+            Show("6 languages 1031 / 1036", dtm.GetLangStringFromLangId(1031) + " / " + dtm.GetLangStringFromLangId(1036));
+
+            bo.OpenModalDialog(3);
+            bo.OpenWindow(4);
+            Show("10 frame windows", frame.FunctionCalls.Length + ", last: " + frame.FunctionCalls[1].Replace("\n", " "));
+
+            bo.WriteGUIValue(DATASET.WRITE, PumpBo.VarTag, "PUMP-7");
+            bo.WriteGUIValue(DATASET.WRITE, PumpBo.VarAddress, (byte)5);
+            Show("11 tag / address", dtm.Parameter.Tag + " / " + dtm.Parameter.Address + " / bus " + dtm.Comm.BusAddress);
+            bo.ImportVariables(new XmlSeeker("<FDT xmlns='x-schema:DTMParameterSchema.xml' xmlns:fdt='x-schema:FDTDataTypesSchema.xml'>"
+                + "<DtmDevice fdt:tag='PUMP-9'><BusInformation><SlaveAddress slaveAddress='12'/><MasterSlaveBus busAddress='3'/></BusInformation></DtmDevice></FDT>"), EXPORT.TOPOLOGY);
+            Show("11 imported tag / address", bo.GetExtensionVar(SELBERO.DTM.BusinessObject.enumExtensionVariable.FdtTagName).Value
+                + " / " + dtm.Parameter.Address + " / " + dtm.Parameter.MasterSlaveAddress);
+
+            Show("13 documentation", bo.GetPrintMenu("MenuRoot").GetPrintXml(dtm));
+
+            Show("9 container / release queued", (dtm.FDTContainer == frame) + " / " + dtm.PrepareToRelease());
+            for (int i = 0; i < 100 && bo.DeviceDescriptorList != null; i++) Thread.Sleep(20);
+            Show("9 released", bo.DeviceDescriptorList == null);
+        }
+    }
+}

@@ -1,0 +1,44 @@
+using System;
+using System.Threading;
+using CWBaseDefinitions;
+using Example;
+using StandIns;
+
+namespace Tests
+{
+    /// <summary>Loads the example's pump DTM into a frame stand-in, as the example's Main does.</summary>
+    public class Pump
+    {
+        public readonly FrameContainer Frame = new FrameContainer();
+        public readonly PumpDtm Dtm;
+
+        public Pump(string device = "Pump A", params string[] protocols)
+        {
+            Dtm = new PumpDtm(PumpDtm.DefaultDataPath, protocols);
+            Frame.Load(Dtm, "PUMP_1");
+            Dtm.InitNew(device);
+        }
+
+        public PumpBo Bo
+        {
+            get { return Dtm.Bo; }
+        }
+
+        public object Value(int var, DATASET dataset = DATASET.WRITE)
+        {
+            return Bo.GetObject(dataset, var).Value;
+        }
+
+        /// <summary>Waits until the condition holds; false when it did not within five seconds.</summary>
+        public static bool WaitFor(Func<bool> condition)
+        {
+            DateTime end = DateTime.Now.AddSeconds(5);
+            while (!condition())
+            {
+                if (DateTime.Now > end) return false;
+                Thread.Sleep(10);
+            }
+            return true;
+        }
+    }
+}
