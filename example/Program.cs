@@ -1,4 +1,5 @@
 using System;
+using System.Text.RegularExpressions;
 using System.Threading;
 using CWBaseDefinitions;
 using CWGenericBase;
@@ -9,9 +10,15 @@ namespace Example
     /// <summary>Does the FDT frame's part for the pump DTM and prints what each job returned.</summary>
     public static class Program
     {
+        private const string Items = "<FDT xmlns='x-schema:DTMItemListSchema.xml' xmlns:fdt='x-schema:FDTDataTypesSchema.xml'>";
+        private const string Select = Items + "<DtmItemSelectionList><DtmItemSelection fdt:id='1'/><DtmItemSelection fdt:id='12'/>"
+            + "<DtmItemSelection fdt:id='99'/></DtmItemSelectionList></FDT>";
+        private const string Write = Items + "<DtmItemList><DtmItem fdt:id='1'><fdt:Variant><fdt:NumberData number='33.5'/></fdt:Variant></DtmItem>"
+            + "<DtmItem fdt:id='12'><fdt:Variant><fdt:NumberData number='4'/></fdt:Variant></DtmItem></DtmItemList></FDT>";
+
         private static void Show(string job, object result)
         {
-            Console.WriteLine(job + ": " + result);
+            Console.WriteLine(job + ": " + Regex.Replace(Convert.ToString(result), @">\s+<", "><"));
         }
 
         public static void Main()
@@ -55,6 +62,16 @@ namespace Example
                 + " / " + dtm.Parameter.Address + " / " + dtm.Parameter.MasterSlaveAddress);
 
             Show("13 documentation", bo.GetPrintMenu("MenuRoot").GetPrintXml(dtm));
+
+            Show("7 item list", dtm.GetItemList());
+            Show("7 read", dtm.Read(Select));
+            Show("7 write", dtm.Write(Write));
+            dtm.ItemListRequest("list");
+            dtm.ReadRequest("read", Select);
+            dtm.WriteRequest("write", Write);
+            Show("8 item list", frame.WaitForResponse("list", 5000));
+            Show("8 read", frame.WaitForResponse("read", 5000));
+            Show("8 write", frame.WaitForResponse("write", 5000));
 
             Show("9 container / release queued", (dtm.FDTContainer == frame) + " / " + dtm.PrepareToRelease());
             for (int i = 0; i < 100 && bo.DeviceDescriptorList != null; i++) Thread.Sleep(20);
