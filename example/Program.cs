@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
 using CWBaseDefinitions;
@@ -19,6 +21,28 @@ namespace Example
         private static void Show(string job, object result)
         {
             Console.WriteLine(job + ": " + Regex.Replace(Convert.ToString(result), @">\s+<", "><"));
+        }
+
+        private static void WaitFor(Func<bool> condition)
+        {
+            for (int i = 0; i < 250 && !condition(); i++) Thread.Sleep(20);
+        }
+
+        /// <summary>A pump device with the given identity, on the given protocols.</summary>
+        public static DeviceChannel Device(string identity, params string[] protocols)
+        {
+            DeviceChannel device = new DeviceChannel(protocols.Length > 0 ? protocols : new[] { "Example-Serial" });
+            device["ident"] = identity;
+            device["flow"] = "20.5";
+            device["low"] = "5";
+            device["high"] = "95";
+            device["mode"] = "MANUAL";
+            device["setpoint"] = "33";
+            device["text"] = "alpha";
+            device["measured"] = "3.5";
+            device["service"] = "1";
+            device["raw"] = "0A 0B";
+            return device;
         }
 
         public static void Main()
@@ -72,6 +96,44 @@ namespace Example
             Show("8 item list", frame.WaitForResponse("list", 5000));
             Show("8 read", frame.WaitForResponse("read", 5000));
             Show("8 write", frame.WaitForResponse("write", 5000));
+
+            DeviceChannel device = Device("Pump A");
+            List<string> states = new List<string>();
+            dtm.Delegates.DelegateStateChanged += (oldState, newState) => states.Add(newState.ToString());
+            dtm.SetCommunication(device);
+            Show("12 measured / service handling with communication", bo.GetObject(DATASET.WRITE, PumpBo.VarMeasured).Handling
+                + " / " + bo.GetObject(DATASET.WRITE, PumpBo.VarService).Handling);
+            Show("15 connect", dtm.Comm.Connect());
+            WaitFor(() => states.Contains("ONLINE"));
+            Show("15 states", string.Join(" ", states));
+            Show("15 measured read on connect", bo.GetObject(DATASET.WRITE, PumpBo.VarMeasured).Value);
+
+            Show("16 upload requested", dtm.Comm.UploadRequest("upload-1", ""));
+            WaitFor(() => dtm.Comm.UploadRequestId == "");
+            Show("16/14 uploaded flow / mode", bo.GetObject(DATASET.WRITE, PumpBo.VarFlow).Value + " / " + bo.GetObject(DATASET.WRITE, PumpBo.VarMode).Value);
+            bo.WriteGUIValue(DATASET.WRITE, PumpBo.VarFlow, 42f);
+            bo.WriteGUIValue(DATASET.WRITE, PumpBo.VarMode, (byte)0);
+            Show("16 download requested", dtm.Comm.DownloadRequest("download-1", ""));
+            WaitFor(() => dtm.Comm.DownloadRequestId == "");
+            Show("16/14 device flow / mode", device["flow"] + " / " + device["mode"]);
+            Show("11 parameter tag / address on download", dtm.Parameter.Tag + " / " + dtm.Parameter.Address);
+            device["flow"] = "7.25";
+            Show("16 perform upload", dtm.Comm.PerformUpload());
+            WaitFor(() => 7.25f.Equals(bo.GetObject(DATASET.WRITE, PumpBo.VarFlow).Value));
+            Show("16 uploaded flow", bo.GetObject(DATASET.WRITE, PumpBo.VarFlow).Value);
+            Show("16 upload transactions", string.Join(" ", dtm.Comm.GetUploadTransactions().Select(info => info.Request)));
+            Show("16 download transactions", string.Join(" ", dtm.Comm.GetDownloadTransactions().Select(info => info.Request)));
+
+            dtm.ReleaseCommunication();
+            Show("15 states", string.Join(" ", states));
+            Show("12 measured / service handling, measured after release", bo.GetObject(DATASET.WRITE, PumpBo.VarMeasured).Handling
+                + " / " + bo.GetObject(DATASET.WRITE, PumpBo.VarService).Handling + ", " + bo.GetObject(DATASET.WRITE, PumpBo.VarMeasured).Value);
+            Show("16 upload without connection", dtm.Comm.UploadRequest("upload-2", "") + ", " + frame.ErrorMessages.Last());
+
+            device.ConnectError = "Device busy";
+            dtm.SetCommunication(device);
+            Show("18 refused connect", dtm.Comm.Connect() + ", reason: " + dtm.Comm.ConnectFailure);
+            dtm.ReleaseCommunication();
 
             Show("9 container / release queued", (dtm.FDTContainer == frame) + " / " + dtm.PrepareToRelease());
             for (int i = 0; i < 100 && bo.DeviceDescriptorList != null; i++) Thread.Sleep(20);

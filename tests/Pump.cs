@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Threading;
 using CWBaseDefinitions;
 using Example;
@@ -15,8 +16,24 @@ namespace Tests
         public Pump(string device = "Pump A", params string[] protocols)
         {
             Dtm = new PumpDtm(PumpDtm.DefaultDataPath, protocols);
+            Dtm.Delegates.DelegateStateChanged += (oldState, newState) => { lock (States) States.Add(newState); };
             Frame.Load(Dtm, "PUMP_1");
             Dtm.InitNew(device);
+        }
+
+        /// <summary>The states fired so far.</summary>
+        public readonly List<FDT_STATE> States = new List<FDT_STATE>();
+
+        public bool HasState(FDT_STATE state)
+        {
+            lock (States) return States.Contains(state);
+        }
+
+        /// <summary>Sets the device as the DTM's communication and connects; true when the DTM got online.</summary>
+        public bool Connect(DeviceChannel device)
+        {
+            Dtm.SetCommunication(device);
+            return Dtm.Comm.Connect() && WaitFor(() => HasState(FDT_STATE.ONLINE));
         }
 
         public PumpBo Bo

@@ -163,16 +163,16 @@ namespace SELBERO.DTM.BusinessObject
 					case FDT_STATE.FDT_COMMUNICATION_SET:
 						if(oldState==FDT_STATE.FDT_COMMUNICATION_RELEASED)
 						{
-							m_IsCommunicationSet = false;
-							OnCommunicationReleased();
+							m_IsCommunicationSet = true;
+							OnCommunicationSet();
 						}
 						break;
 
 					case FDT_STATE.FDT_COMMUNICATION_RELEASED:
 						if(oldState==FDT_STATE.FDT_COMMUNICATION_SET)
 						{
-							m_IsCommunicationSet = true;
-							OnCommunicationSet();
+							m_IsCommunicationSet = false;
+							OnCommunicationReleased();
 						}
 						break;
 					case FDT_STATE.FDT_DOWNLOAD_PARAMETER:
