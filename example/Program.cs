@@ -108,6 +108,20 @@ namespace Example
             Show("15 states", string.Join(" ", states));
             Show("15 measured read on connect", bo.GetObject(DATASET.WRITE, PumpBo.VarMeasured).Value);
 
+            string gui = frame.OpenGui(1);
+            foreach (string measured in new[] { "4.5", "5.5" })
+            {
+                device["measured"] = measured;
+                WaitFor(() => measured == bo.GetObject(DATASET.WRITE, PumpBo.VarMeasured).String);
+                Show("17 measured read cyclically", bo.GetObject(DATASET.WRITE, PumpBo.VarMeasured).Value);
+            }
+            bool enabledChanged = false;
+            bo.MeasuredReader.EnabledChanged += (sender, e) => enabledChanged = true;
+            bo.MeasuredReader.StartCountDownRead(3);
+            WaitFor(() => enabledChanged);
+            Show("17 reader enabled after counting down", bo.MeasuredReader.Enabled);
+            frame.CloseGui(gui);
+
             Show("16 upload requested", dtm.Comm.UploadRequest("upload-1", ""));
             WaitFor(() => dtm.Comm.UploadRequestId == "");
             Show("16/14 uploaded flow / mode", bo.GetObject(DATASET.WRITE, PumpBo.VarFlow).Value + " / " + bo.GetObject(DATASET.WRITE, PumpBo.VarMode).Value);

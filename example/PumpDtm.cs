@@ -47,6 +47,9 @@ namespace Example
         {
         }
 
+        /// <summary>Reads the measured flow cyclically while a GUI is open.</summary>
+        public CyclicCmdReader MeasuredReader { get; private set; }
+
         protected override string GetVariableName(int var)
         {
             return Names[var];
@@ -79,6 +82,9 @@ namespace Example
             AddCmd(new DeviceValueCmd(this, "Measured", new[] { "measured" }, VarMeasured), false, false, true);
             AddCmd(new DeviceValueCmd(this, "Service", new[] { "service" }, VarService) { Protocol = PumpComm.ServiceProtocol }, true, false);
             AddCmd(new DeviceValueCmd(this, "Raw", new[] { "raw" }, VarRaw), true, true);
+
+            MeasuredReader = new CyclicCmdReader(DTMModule, GetCmd("Measured"), 100, false);
+            AddCyclicDataReader(MeasuredReader);
 
             PrintRootMenu root = new PrintRootMenu(Tracer, "MenuRoot");
             PrintMenu process = new PrintMenu(Tracer, "MenuProcess");

@@ -46,10 +46,10 @@ namespace Tests
             return Bo.GetObject(dataset, var).Value;
         }
 
-        /// <summary>Waits until the condition holds; false when it did not within five seconds.</summary>
-        public static bool WaitFor(Func<bool> condition)
+        /// <summary>Waits until the condition holds; false when it did not within the time (ms).</summary>
+        public static bool WaitFor(Func<bool> condition, int timeout = 5000)
         {
-            DateTime end = DateTime.Now.AddSeconds(5);
+            DateTime end = DateTime.Now.AddMilliseconds(timeout);
             while (!condition())
             {
                 if (DateTime.Now > end) return false;
