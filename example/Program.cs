@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
 using CWBaseDefinitions;
 using CWGenericBase;
+using SELBERO.DTM.BusinessObject;
 using StandIns;
 
 namespace Example
@@ -65,7 +67,7 @@ namespace Example
             validation.AddDelegate(changed => { if (changed.String.StartsWith("UPDATE:")) Show("4 answer", changed.String); });
             bo.WriteGUIValue(DATASET.WRITE, PumpBo.VarValidation, "1:VarFlow=150");
             Show("4 last fail", bo.GetObject(DATASET.WRITE, PumpBo.VarLastFail).Value);
-            bo.WriteGUIValue(DATASET.WRITE, PumpBo.VarValidation, "2:VarHigh=40|VarLow=10");
+            bo.WriteGUIValue(DATASET.WRITE, PumpBo.VarValidation, "2:VarHigh=12|VarLow=10");
             Show("4 last fail", bo.GetObject(DATASET.WRITE, PumpBo.VarLastFail).Value);
             Show("4 frame messages", string.Join(" / ", frame.ErrorMessages));
 
@@ -148,6 +150,23 @@ namespace Example
             dtm.SetCommunication(device);
             Show("18 refused connect", dtm.Comm.Connect() + ", reason: " + dtm.Comm.ConnectFailure);
             dtm.ReleaseCommunication();
+
+            string folder = Path.Combine(Path.GetTempPath(), "pump-export");
+            Directory.CreateDirectory(folder);
+            bo.WriteGUIValue(DATASET.WRITE, PumpBo.VarRaw, "0A 0B\n0C 0D");
+            ExportImportDeviceData data = new ExportImportDeviceData(bo.Tracer, bo);
+            foreach (string extension in new[] { ".csv", ".txt", ".xml" })
+            {
+                Show("19 export to " + extension, data.ExportToFile(Path.Combine(folder, "pump" + extension), enumExportType.UseExtension, "VarRaw"));
+                Console.WriteLine(File.ReadAllText(Path.Combine(folder, "pump" + extension)));
+            }
+            PumpDtm other = new PumpDtm(PumpDtm.DefaultDataPath);
+            new FrameContainer().Load(other, "PUMP_2");
+            other.InitNew("Pump A");
+            Show("19 other BO's flow / raw", other.Bo.GetObject(DATASET.WRITE, PumpBo.VarFlow).Value + " / " + other.Bo.GetObject(DATASET.WRITE, PumpBo.VarRaw).Value);
+            new ExportImportDeviceData(other.Bo.Tracer, other.Bo).ImportFromFile(Path.Combine(folder, "pump.txt"), "VarRaw", "", "");
+            Show("19 imported flow / raw", other.Bo.GetObject(DATASET.WRITE, PumpBo.VarFlow).Value + " / "
+                + other.Bo.GetObject(DATASET.WRITE, PumpBo.VarRaw).String.Replace("\n", "|"));
 
             Show("9 container / release queued", (dtm.FDTContainer == frame) + " / " + dtm.PrepareToRelease());
             for (int i = 0; i < 100 && bo.DeviceDescriptorList != null; i++) Thread.Sleep(20);

@@ -1,4 +1,3 @@
-using System.Linq;
 using System.Windows.Forms;
 using CWBaseDefinitions;
 using Example;
@@ -52,24 +51,10 @@ namespace Tests
         {
             Pump pump = new Pump();
             pump.Bo.WriteGUIValue(DATASET.WRITE, PumpBo.VarFlow, 30f);
-            Assert.False(Answer(DialogResult.No, () => pump.Bo.ResetAllValuesToDefault("MsgReset")));
+            Assert.False(Pump.WithDialog(() => pump.Bo.ResetAllValuesToDefault("MsgReset"), box => box.DialogResult = DialogResult.No));
             Assert.Equal(30f, pump.Value(PumpBo.VarFlow));
-            Assert.True(Answer(DialogResult.Yes, () => pump.Bo.ResetAllValuesToDefault("MsgReset")));
+            Assert.True(Pump.WithDialog(() => pump.Bo.ResetAllValuesToDefault("MsgReset"), box => box.DialogResult = DialogResult.Yes));
             Assert.Equal(12.5f, pump.Value(PumpBo.VarFlow));
-        }
-
-        /// <summary>Presses the button of the message box that the call shows.</summary>
-        private static bool Answer(DialogResult button, System.Func<bool> call)
-        {
-            using (Timer timer = new Timer { Interval = 100 })
-            {
-                timer.Tick += delegate
-                {
-                    foreach (Form form in Application.OpenForms.Cast<Form>().ToArray()) form.DialogResult = button;
-                };
-                timer.Start();
-                return call();
-            }
         }
     }
 }

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
+using System.Windows.Forms;
 using CWBaseDefinitions;
 using Example;
 using StandIns;
@@ -44,6 +46,24 @@ namespace Tests
         public object Value(int var, DATASET dataset = DATASET.WRITE)
         {
             return Bo.GetObject(dataset, var).Value;
+        }
+
+        /// <summary>Runs the call and hands the first dialog that it shows to the answer.</summary>
+        public static bool WithDialog(Func<bool> call, Action<Form> answer)
+        {
+            using (System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 })
+            {
+                timer.Tick += delegate
+                {
+                    foreach (Form form in Application.OpenForms.Cast<Form>().ToArray())
+                    {
+                        timer.Stop();
+                        answer(form);
+                    }
+                };
+                timer.Start();
+                return call();
+            }
         }
 
         /// <summary>Waits until the condition holds; false when it did not within the time (ms).</summary>
