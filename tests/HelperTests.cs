@@ -1,5 +1,8 @@
 using System;
+using System.Drawing;
 using System.Windows.Forms;
+using System.Xml;
+using Microsoft.Win32;
 using SELBERO.DTM.General;
 using Xunit;
 
@@ -77,6 +80,28 @@ namespace Tests
             Assert.Equal(DayOfWeek.Monday, ToolFunctions.ParseEnum("noday", DayOfWeek.Monday));
             Assert.Equal("1.50", ToolFunctions.FloatToUltraString(1.5f));
             Assert.Equal("2", ToolFunctions.FloatToUltraString(2f));
+        }
+
+        [Fact]
+        public void Registry_colours_xml_attributes_and_shell()
+        {
+            string section = @"Software\SelberoTests\" + Guid.NewGuid().ToString("N");
+            ToolFunctions.SetRegValue(Registry.CurrentUser, section, "Count", 7);
+            Assert.Equal(7, ToolFunctions.GetRegValue(Registry.CurrentUser, section, "Count", 0));
+            Assert.Equal("none", ToolFunctions.GetRegValue(Registry.CurrentUser, section, "Name", "none"));
+            Assert.Equal(-1, ToolFunctions.GetRegValue(Registry.CurrentUser, section + "x", "Count", -1));
+            Registry.CurrentUser.DeleteSubKeyTree(section);
+
+            Assert.Equal(Color.FromArgb(255, 172, 255, 22), ToolFunctions.DarkenColor(Color.FromArgb(255, 200, 255, 100), 0.5f));
+
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml("<DEVICE Name='Pump'/>");
+            Assert.Equal("Pump", ToolFunctions.GetXmlAttribute(doc.DocumentElement, "Name"));
+            Assert.Equal("x", ToolFunctions.GetXmlAttribute(doc.DocumentElement, "Group", "x"));
+            Assert.Equal("", ToolFunctions.GetXmlAttribute(null, "Name"));
+
+            Assert.True(ToolFunctions.RunShellExecute("/bin/true"));
+            Assert.False(ToolFunctions.RunShellExecute("/nonexistent/file"));
         }
 
         [Fact]
