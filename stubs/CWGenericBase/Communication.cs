@@ -2,10 +2,9 @@
 // the frame's channel, connect through the XML converter, validation, and transactions run in order on a
 // worker thread against the channel, answered to their callbacks.
 using System;
-using System.Collections.Generic;
 using System.Globalization;
-using System.Threading;
 using System.Xml;
+using CodeWrights.JobManager;
 using CWBaseDefinitions;
 using Jigfdt.Fdt100;
 
@@ -41,9 +40,7 @@ namespace CWGenericBase
 
     public class CWBaseComm : CWBaseCommFDTCommEvents
     {
-        private readonly Queue<Action> m_Work = new Queue<Action>();
-        private Thread m_Worker;
-        private bool m_Released;
+        private readonly clsInvokeManager m_Worker = new clsInvokeManager();
 
         public CWBaseComm()
         {
@@ -97,36 +94,11 @@ namespace CWGenericBase
             return info.CommError == COMMDLLERROR.OK;
         }
 
+        /// <summary>Queues the work for the worker thread; false when not connected or released.</summary>
         private bool Queue(Action work)
         {
-            lock (m_Work)
+            return CommunicationReference != "" && m_Worker.QueueJob(new clsAsyncJob(0, "Transaction", delegate
             {
-                if (CommunicationReference == "" || m_Released) return false;
-                m_Work.Enqueue(work);
-                if (m_Worker == null)
-                {
-                    m_Worker = new Thread(Work) { IsBackground = true, Name = "Communication" };
-                    m_Worker.Start();
-                }
-                Monitor.PulseAll(m_Work);
-            }
-            return true;
-        }
-
-        private void Work()
-        {
-            while (true)
-            {
-                Action work;
-                lock (m_Work)
-                {
-                    while (m_Work.Count == 0)
-                    {
-                        if (m_Released) return;
-                        Monitor.Wait(m_Work);
-                    }
-                    work = m_Work.Dequeue();
-                }
                 try
                 {
                     work();
@@ -135,7 +107,8 @@ namespace CWGenericBase
                 {
                     Tracer.Exception(TRACE_MODULE.TM_BOMODULE, ex);
                 }
-            }
+                return true;
+            }));
         }
 
         protected internal virtual void OnInitialized()
@@ -146,11 +119,7 @@ namespace CWGenericBase
         /// <summary>Called when the DTM is released: the worker takes no more work.</summary>
         protected internal virtual void OnRelease()
         {
-            lock (m_Work)
-            {
-                m_Released = true;
-                Monitor.PulseAll(m_Work);
-            }
+            m_Worker.Close();
         }
     }
 

@@ -47,19 +47,13 @@ namespace CWGenericBase
             Queue = queue;
             Callback = callback;
             Type = type;
-            Priority = priority;
-            Attributes = attributes;
             Guid = guid;
-            Name = name;
         }
 
         public TransactionQueue Queue { get; private set; }
         public ITransactionCallback Callback { get; private set; }
         public TRANSACTION_TYPE Type { get; private set; }
-        public TRANSACTION_PRIORITY Priority { get; private set; }
-        public TBLOCK_ATTRIBUTES Attributes { get; private set; }
         public string Guid { get; private set; }
-        public string Name { get; private set; }
     }
 
     public class PerformanceTime

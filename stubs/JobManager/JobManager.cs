@@ -11,13 +11,9 @@ namespace CodeWrights.JobManager
     {
         public clsAsyncJob(int nPriority, string strName, delAsyncJobExecute execute)
         {
-            Priority = nPriority;
-            Name = strName;
             Execute = execute;
         }
 
-        public int Priority { get; private set; }
-        public string Name { get; private set; }
         public delAsyncJobExecute Execute { get; private set; }
     }
 
