@@ -17,6 +17,8 @@ namespace Tests
         public ExportImportTests()
         {
             Directory.CreateDirectory(m_Folder);
+            // Mono's file dialog falls back to the desktop folder when its last folder is gone, and refuses Save / Open while that is missing.
+            Directory.CreateDirectory(System.Environment.GetFolderPath(System.Environment.SpecialFolder.DesktopDirectory));
         }
 
         private static ExportImportDeviceData Data(Pump pump)
