@@ -18,13 +18,14 @@ namespace Tests
                 "<DEVICE ID='' Name='Pump A' DevicePartnumber='PA-1' DefValues='a.txt' RangeValues='a.xml' Active='1' Vendor='Acme' VersionDate='2024-05-01' Group='Pumps'/>" +
                 "<DEVICE ID='' Name='Pump B' DefValues='b.txt' Active='1'/>" +
                 "<DEVICE ID='' Name='Old pump' Active='0'/>" +
+                "<DEVICE Name='Pump C' DefValues='c.txt' Active='0'/>" +
                 "</DEVICELIST>");
 
             using (DeviceDescriptorList active = new DeviceDescriptorList(path, null, true))
             using (DeviceDescriptorList all = new DeviceDescriptorList(path, "Devicelist.xml", false))
             {
                 Assert.Equal(new[] { "Pump A", "Pump B" }, active.GetDeviceNameList());
-                Assert.Equal(3, all.Count);
+                Assert.Equal(4, all.Count);
                 Assert.Null(active.GetDescriptionByName("Old pump"));
                 Assert.Null(active.GetDescriptionByName("Unknown"));
 
@@ -36,19 +37,28 @@ namespace Tests
                 Assert.Equal("Pumps", pump.Group);
                 Assert.Equal(2024, pump.VersionDate.Value.Year);
 
-                StringBuilder saved = new StringBuilder();
-                using (XmlTextWriter writer = new XmlTextWriter(new StringWriter(saved)))
-                {
-                    pump.Save(writer);
-                }
-                XmlDocument doc = new XmlDocument();
-                doc.LoadXml(saved.ToString());
-                DeviceDescriptor reread = new DeviceDescriptor(doc.DocumentElement, path, "");
+                XmlElement saved = Saved(pump);
+                DeviceDescriptor reread = new DeviceDescriptor(saved, path, "");
                 Assert.Equal("Pump A", reread.DeviceName);
-                Assert.Equal("2024-05-01", doc.DocumentElement.GetAttribute("VersionDate"));
-                Assert.Equal("a.txt", doc.DocumentElement.GetAttribute("DefValues"));
+                Assert.Equal("2024-05-01", saved.GetAttribute("VersionDate"));
+                Assert.Equal("a.txt", saved.GetAttribute("DefValues"));
+
+                // a device without an ID keeps its files in the data path after saving and reading it again
+                Assert.Equal(Path.Combine(path, "c.txt"), new DeviceDescriptor(Saved(all.GetDescriptionByName("Pump C")), path).DefFilename);
             }
             Assert.Equal(0, new DeviceDescriptorList(Path.Combine(path, "missing"), null, true).Count);
+        }
+
+        private static XmlElement Saved(DeviceDescriptor descriptor)
+        {
+            StringBuilder saved = new StringBuilder();
+            using (XmlTextWriter writer = new XmlTextWriter(new StringWriter(saved)))
+            {
+                descriptor.Save(writer);
+            }
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml(saved.ToString());
+            return doc.DocumentElement;
         }
     }
 }

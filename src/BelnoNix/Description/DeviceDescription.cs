@@ -42,6 +42,7 @@ namespace SELBERO.DTM.DeviceDescription
         private string m_Vendor = "";
         private DateTime? m_VersionDate = null;
         private string m_Id = "";
+        private bool m_IdGenerated = false;
         private string m_Group = "";
         #endregion
 
@@ -79,6 +80,7 @@ namespace SELBERO.DTM.DeviceDescription
             {
                 m_Id = Guid.NewGuid().ToString();
                 usetominclude = false;
+                m_IdGenerated = true;
             }
             else
             {
@@ -302,7 +304,10 @@ namespace SELBERO.DTM.DeviceDescription
         public void Save(XmlTextWriter wrt)
         {
             wrt.WriteStartElement("DEVICE");
-            wrt.WriteAttributeString(CID, m_Id);
+            if (!m_IdGenerated)
+            {
+                wrt.WriteAttributeString(CID, m_Id);
+            }
 
             wrt.WriteAttributeString(CACTIVE, m_Active ? "1" : "0");
             if (m_VersionDate != null)
