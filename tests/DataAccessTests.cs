@@ -38,7 +38,7 @@ namespace Tests
             XmlNamespaceManager ns = new XmlNamespaceManager(doc.NameTable);
             ns.AddNamespace("x", "x-schema:DTMItemListSchema.xml");
             ns.AddNamespace("fdt", "x-schema:FDTDataTypesSchema.xml");
-            foreach (XmlElement item in doc.SelectNodes("//x:DtmItem[x:Quality/@qualityBits='bad'] | //x:DtmItem[fdt:Variant]", ns))
+            foreach (XmlElement item in doc.SelectNodes("//x:DtmItem", ns))
             {
                 XmlNode value = item.SelectSingleNode("*/@number|*/*/@number|*/*/@fdt:descriptor", ns);
                 items.Add(item.GetAttribute("fdt:id") + (value.LocalName == "number" ? "=" : ":") + value.Value);
