@@ -62,6 +62,8 @@ namespace Tests
             Assert.Equal(0x8D, value);
             ToolFunctions.PutBitRange(ref value, 4, 5, 0x07);
             Assert.Equal(0xBD, value);
+            ToolFunctions.PutBitRange(ref value, 4, 5, 0x01);
+            Assert.Equal(0x9D, value);
         }
 
         [Fact]
@@ -80,6 +82,10 @@ namespace Tests
             Assert.Equal(DayOfWeek.Monday, ToolFunctions.ParseEnum("noday", DayOfWeek.Monday));
             Assert.Equal("1.50", ToolFunctions.FloatToUltraString(1.5f));
             Assert.Equal("2", ToolFunctions.FloatToUltraString(2f));
+            Assert.Equal("1.09", ToolFunctions.FloatToUltraString(1.09f));
+            Assert.Equal("-0.25", ToolFunctions.FloatToUltraString(-0.25f));
+            Assert.Equal("1.0", ToolFunctions.FloatToUltraFailureAmpString(1.05f));
+            Assert.Equal("-0.2", ToolFunctions.FloatToUltraFailureAmpString(-0.25f));
         }
 
         [Fact]
@@ -92,7 +98,8 @@ namespace Tests
             Assert.Equal(-1, ToolFunctions.GetRegValue(Registry.CurrentUser, section + "x", "Count", -1));
             Registry.CurrentUser.DeleteSubKeyTree(section);
 
-            Assert.Equal(Color.FromArgb(255, 172, 255, 22), ToolFunctions.DarkenColor(Color.FromArgb(255, 200, 255, 100), 0.5f));
+            Assert.Equal(Color.FromArgb(255, 100, 127, 50), ToolFunctions.DarkenColor(Color.FromArgb(255, 200, 255, 100), 0.5f));
+            Assert.Equal(Color.FromArgb(255, 0, 0, 0), ToolFunctions.DarkenColor(Color.Black, 0.5f));
 
             XmlDocument doc = new XmlDocument();
             doc.LoadXml("<DEVICE Name='Pump'/>");

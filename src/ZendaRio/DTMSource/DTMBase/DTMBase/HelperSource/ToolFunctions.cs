@@ -542,9 +542,9 @@ namespace SELBERO.DTM.General
             int part2 = 0;
             try
             {
-                part1 = (int)data;
-                part2 = ((int)((data - part1) * 100));
-                result = part2.ToString().Trim();
+                part1 = (int)Math.Abs(data);
+                part2 = ((int)((Math.Abs(data) - part1) * 100));
+                result = part2.ToString("00").Trim();
                 if (result.Length > 1) result = result.Substring(0, 2);
                 if (ToInt(result) == 0)
                 {
@@ -554,7 +554,7 @@ namespace SELBERO.DTM.General
                 {
                     result = "." + result;
                 }
-                result = part1.ToString() + result;
+                result = (data < 0 ? "-" : "") + part1.ToString() + result;
             }
             catch
             {
@@ -570,12 +570,12 @@ namespace SELBERO.DTM.General
             int part2 = 0;
             try
             {
-                part1 = (int)data;
-                part2 = ((int)((data - part1) * 100));
-                result = part2.ToString().Trim();
+                part1 = (int)Math.Abs(data);
+                part2 = ((int)((Math.Abs(data) - part1) * 100));
+                result = part2.ToString("00").Trim();
                 result = result.Substring(0, 1);
                 result = "." + result;
-                result = part1.ToString() + result;
+                result = (data < 0 ? "-" : "") + part1.ToString() + result;
             }
             catch
             {
@@ -906,7 +906,7 @@ namespace SELBERO.DTM.General
                 mask += (byte)(1 << i);
             }
             bitvalue &= mask;
-            data = (byte)((data) | (bitvalue << bitstartpos));
+            data = (byte)(((data) & ~(mask << bitstartpos)) | (bitvalue << bitstartpos));
         }
 
         internal static void DoBeep()
@@ -999,9 +999,9 @@ namespace SELBERO.DTM.General
 
         public static Color DarkenColor(Color color, float factor)
         {
-            float red = color.R - ((255 - color.R) * factor);
-            float green = color.G - ((255 - color.G) * factor);
-            float blue = color.B - ((255 - color.B) * factor);
+            float red = color.R - (color.R * factor);
+            float green = color.G - (color.G * factor);
+            float blue = color.B - (color.B * factor);
             return Color.FromArgb(color.A, (int)red, (int)green, (int)blue);
         }
 
