@@ -58,6 +58,7 @@ namespace Tests
             Assert.Equal("1=12.5, 2=10, 99:Variable id not found", Answer(pump.Dtm.Read(Select("1", "2", "99"))));
             Assert.Equal("1=33.5, 2=7, 12:Variable is readonly, 99:Variable id not found",
                 Answer(pump.Dtm.Write(Items("1=33.5", "2=7", "12=4", "99=1"))));
+            Assert.Equal("2:Invalid value, 1=33.5", Answer(pump.Dtm.Write(Items("2=seven", "1=33.5"))));
             Assert.Equal(33.5f, pump.Value(PumpBo.VarFlow));
             Assert.Equal(7, pump.Value(PumpBo.VarLow));
             Assert.Equal(0f, pump.Value(PumpBo.VarMeasured));
@@ -70,10 +71,10 @@ namespace Tests
             Pump pump = new Pump();
             pump.Dtm.ItemListRequest("list");
             pump.Dtm.ReadRequest("read", Select("3", "12", "2"));
-            pump.Dtm.WriteRequest("write", Items("3=70", "12=1"));
+            pump.Dtm.WriteRequest("write", Items("1=x", "3=70", "12=1"));
             Assert.Equal("1 float 1 Flow, 3 int 1 High, 12 float 0 Measured", Answer(pump.Frame.WaitForResponse("list", 5000)));
             Assert.Equal("3=90, 12=0, 2:Variable id not found", Answer(pump.Frame.WaitForResponse("read", 5000)));
-            Assert.Equal("3=70, 12:Variable is readonly", Answer(pump.Frame.WaitForResponse("write", 5000)));
+            Assert.Equal("1:Invalid value, 3=70, 12:Variable is readonly", Answer(pump.Frame.WaitForResponse("write", 5000)));
             Assert.Equal(70, pump.Value(PumpBo.VarHigh));
         }
 

@@ -190,28 +190,35 @@ namespace SELBERO.DTM.Dtm
                                         {
                                             bool bHasValue = false;
                                             object value = null;
-                                            switch (valueElement.LocalName)
+                                            try
                                             {
-                                                case "NumberData":
-                                                    bHasValue = true;
-                                                    if (dataObject.DataType == DATATYPES.DATATYPE_REAL)
-                                                    {
-                                                        value = Convert.ToSingle(valueElement.Attributes["number"].Value, CultureInfo.InvariantCulture);
-                                                    }
-                                                    else
-                                                    {
-                                                        value = Convert.ToInt32(valueElement.Attributes["number"].Value);
-                                                    }
-                                                    break;
+                                                switch (valueElement.LocalName)
+                                                {
+                                                    case "NumberData":
+                                                        bHasValue = true;
+                                                        if (dataObject.DataType == DATATYPES.DATATYPE_REAL)
+                                                        {
+                                                            value = Convert.ToSingle(valueElement.Attributes["number"].Value, CultureInfo.InvariantCulture);
+                                                        }
+                                                        else
+                                                        {
+                                                            value = Convert.ToInt32(valueElement.Attributes["number"].Value);
+                                                        }
+                                                        break;
 
-                                                case "StringData":
-                                                    bHasValue = true;
-                                                    value = valueElement.Attributes["string"].Value;
-                                                    break;
+                                                    case "StringData":
+                                                        bHasValue = true;
+                                                        value = valueElement.Attributes["string"].Value;
+                                                        break;
 
-                                                default:
-                                                    bHasValue = true;
-                                                    break;
+                                                    default:
+                                                        bHasValue = true;
+                                                        break;
+                                                }
+                                            }
+                                            catch (Exception)
+                                            {
+                                                error = new FDTDataTypeItemError(new FDTDataTypeItemErrorDescription(enumFDTItemErrorDescription.Type_invalidValue, "Invalid value"));
                                             }
                                             if (bHasValue)
                                             {
@@ -332,17 +339,24 @@ namespace SELBERO.DTM.Dtm
                             settings.ConformanceLevel = ConformanceLevel.Document;
                             using (StringWriter stringWriter = new StringWriter())
                             {
-                                using (XmlWriter writer = XmlWriter.Create(stringWriter, settings))
+                                try
                                 {
-                                    writer.WriteStartElement("FDT", "x-schema:DTMItemListSchema.xml");
-                                    writer.WriteAttributeString("fdt", "http://www.w3.org/2000/xmlns/", "x-schema:FDTDataTypesSchema.xml");
-                                    writer.WriteStartElement("DtmItemInfoList");
-                                    foreach (KeyValuePair<string, DtmItemInfo> item in ((BaseBo)base.BOModule).DeviceDataInfoList)
+                                    using (XmlWriter writer = XmlWriter.Create(stringWriter, settings))
                                     {
-                                        item.Value.AddXmlInfo(writer);
+                                        writer.WriteStartElement("FDT", "x-schema:DTMItemListSchema.xml");
+                                        writer.WriteAttributeString("fdt", "http://www.w3.org/2000/xmlns/", "x-schema:FDTDataTypesSchema.xml");
+                                        writer.WriteStartElement("DtmItemInfoList");
+                                        foreach (KeyValuePair<string, DtmItemInfo> item in ((BaseBo)base.BOModule).DeviceDataInfoList)
+                                        {
+                                            item.Value.AddXmlInfo(writer);
+                                        }
+                                        writer.WriteEndElement();
+                                        writer.WriteEndElement();
                                     }
-                                    writer.WriteEndElement();
-                                    writer.WriteEndElement();
+                                }
+                                catch (Exception)
+                                {
+                                    stringWriter.GetStringBuilder().Clear();
                                 }
                                 bool bCancel = false;
                                 lock (m_JobList)
@@ -431,35 +445,42 @@ namespace SELBERO.DTM.Dtm
                             }
                             int itemCount = itemIds.Count;
                             string response = "";
-                            if (itemCount > 0)
+                            try
                             {
-                                XmlWriterSettings settings = new XmlWriterSettings();
-                                settings.Indent = true;
-                                settings.ConformanceLevel = ConformanceLevel.Document;
-                                using (StringWriter stringWriter = new StringWriter())
+                                if (itemCount > 0)
                                 {
-                                    using (XmlWriter writer = XmlWriter.Create(stringWriter, settings))
+                                    XmlWriterSettings settings = new XmlWriterSettings();
+                                    settings.Indent = true;
+                                    settings.ConformanceLevel = ConformanceLevel.Document;
+                                    using (StringWriter stringWriter = new StringWriter())
                                     {
-                                        writer.WriteStartElement("FDT", "x-schema:DTMItemListSchema.xml");
-                                        writer.WriteAttributeString("fdt", "http://www.w3.org/2000/xmlns/", "x-schema:FDTDataTypesSchema.xml");
-                                        writer.WriteStartElement("DtmItemList");
-                                        foreach (string itemId in itemIds)
+                                        using (XmlWriter writer = XmlWriter.Create(stringWriter, settings))
                                         {
-                                            if (itemInfos.ContainsKey(itemId))
+                                            writer.WriteStartElement("FDT", "x-schema:DTMItemListSchema.xml");
+                                            writer.WriteAttributeString("fdt", "http://www.w3.org/2000/xmlns/", "x-schema:FDTDataTypesSchema.xml");
+                                            writer.WriteStartElement("DtmItemList");
+                                            foreach (string itemId in itemIds)
                                             {
-                                                DtmItemInfo info = itemInfos[itemId];
-                                                info.AddXmlItem(writer, base.BOModule as BaseBo);
+                                                if (itemInfos.ContainsKey(itemId))
+                                                {
+                                                    DtmItemInfo info = itemInfos[itemId];
+                                                    info.AddXmlItem(writer, base.BOModule as BaseBo);
+                                                }
+                                                else
+                                                {
+                                                    DtmItemInfo.AddXmlError(writer, itemId, enumFDTItemErrorDescription.Type_dtmSpecific, "Variable id not found");
+                                                }
                                             }
-                                            else
-                                            {
-                                                DtmItemInfo.AddXmlError(writer, itemId, enumFDTItemErrorDescription.Type_dtmSpecific, "Variable id not found");
-                                            }
+                                            writer.WriteEndElement();
+                                            writer.WriteEndElement();
                                         }
-                                        writer.WriteEndElement();
-                                        writer.WriteEndElement();
+                                        response = stringWriter.ToString();
                                     }
-                                    response = stringWriter.ToString();
                                 }
+                            }
+                            catch (Exception)
+                            {
+                                response = "";
                             }
                             bool bCancel = false;
                             lock (m_JobList)
@@ -550,28 +571,35 @@ namespace SELBERO.DTM.Dtm
                                                         {
                                                             bool bHasValue = false;
                                                             object value = null;
-                                                            switch (valueElement.LocalName)
+                                                            try
                                                             {
-                                                                case "NumberData":
-                                                                    bHasValue = true;
-                                                                    if (dataObject.DataType == DATATYPES.DATATYPE_REAL)
-                                                                    {
-                                                                        value = Convert.ToSingle(valueElement.Attributes["number"].Value, CultureInfo.InvariantCulture);
-                                                                    }
-                                                                    else
-                                                                    {
-                                                                        value = Convert.ToInt32(valueElement.Attributes["number"].Value);
-                                                                    }
-                                                                    break;
+                                                                switch (valueElement.LocalName)
+                                                                {
+                                                                    case "NumberData":
+                                                                        bHasValue = true;
+                                                                        if (dataObject.DataType == DATATYPES.DATATYPE_REAL)
+                                                                        {
+                                                                            value = Convert.ToSingle(valueElement.Attributes["number"].Value, CultureInfo.InvariantCulture);
+                                                                        }
+                                                                        else
+                                                                        {
+                                                                            value = Convert.ToInt32(valueElement.Attributes["number"].Value);
+                                                                        }
+                                                                        break;
 
-                                                                case "StringData":
-                                                                    bHasValue = true;
-                                                                    value = valueElement.Attributes["string"].Value;
-                                                                    break;
+                                                                    case "StringData":
+                                                                        bHasValue = true;
+                                                                        value = valueElement.Attributes["string"].Value;
+                                                                        break;
 
-                                                                default:
-                                                                    bHasValue = true;
-                                                                    break;
+                                                                    default:
+                                                                        bHasValue = true;
+                                                                        break;
+                                                                }
+                                                            }
+                                                            catch (Exception)
+                                                            {
+                                                                error = new FDTDataTypeItemError(new FDTDataTypeItemErrorDescription(enumFDTItemErrorDescription.Type_invalidValue, "Invalid value"));
                                                             }
                                                             if (bHasValue)
                                                             {
@@ -604,35 +632,42 @@ namespace SELBERO.DTM.Dtm
                             }
                             int resultCount = results.Count;
                             string response = "";
-                            if (resultCount > 0)
+                            try
                             {
-                                XmlWriterSettings settings = new XmlWriterSettings();
-                                settings.Indent = true;
-                                settings.ConformanceLevel = ConformanceLevel.Document;
-                                using (StringWriter stringWriter = new StringWriter())
+                                if (resultCount > 0)
                                 {
-                                    using (XmlWriter writer = XmlWriter.Create(stringWriter, settings))
+                                    XmlWriterSettings settings = new XmlWriterSettings();
+                                    settings.Indent = true;
+                                    settings.ConformanceLevel = ConformanceLevel.Document;
+                                    using (StringWriter stringWriter = new StringWriter())
                                     {
-                                        writer.WriteStartElement("FDT", "x-schema:DTMItemListSchema.xml");
-                                        writer.WriteAttributeString("fdt", "http://www.w3.org/2000/xmlns/", "x-schema:FDTDataTypesSchema.xml");
-                                        writer.WriteStartElement("DtmItemList");
-                                        foreach (General.Tuple<string, FDTDataTypeBase> itemResult in results)
+                                        using (XmlWriter writer = XmlWriter.Create(stringWriter, settings))
                                         {
-                                            if (itemResult.Item2 == null)
+                                            writer.WriteStartElement("FDT", "x-schema:DTMItemListSchema.xml");
+                                            writer.WriteAttributeString("fdt", "http://www.w3.org/2000/xmlns/", "x-schema:FDTDataTypesSchema.xml");
+                                            writer.WriteStartElement("DtmItemList");
+                                            foreach (General.Tuple<string, FDTDataTypeBase> itemResult in results)
                                             {
-                                                DtmItemInfo resultInfo = itemInfos[itemResult.Item1];
-                                                resultInfo.AddXmlItem(writer, base.BOModule as BaseBo);
+                                                if (itemResult.Item2 == null)
+                                                {
+                                                    DtmItemInfo resultInfo = itemInfos[itemResult.Item1];
+                                                    resultInfo.AddXmlItem(writer, base.BOModule as BaseBo);
+                                                }
+                                                else
+                                                {
+                                                    DtmItemInfo.AddXmlFragment(writer, itemResult.Item1, enumFDTQualityBits.Type_bad, itemResult.Item2);
+                                                }
                                             }
-                                            else
-                                            {
-                                                DtmItemInfo.AddXmlFragment(writer, itemResult.Item1, enumFDTQualityBits.Type_bad, itemResult.Item2);
-                                            }
+                                            writer.WriteEndElement();
+                                            writer.WriteEndElement();
                                         }
-                                        writer.WriteEndElement();
-                                        writer.WriteEndElement();
+                                        response = stringWriter.ToString();
                                     }
-                                    response = stringWriter.ToString();
                                 }
+                            }
+                            catch (Exception)
+                            {
+                                response = "";
                             }
                             bool bCancel = false;
                             lock (m_JobList)
