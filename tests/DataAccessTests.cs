@@ -96,8 +96,10 @@ namespace Tests
             Assert.True(Pump.WaitFor(() => pump.Bo.DeviceDescriptorList == null));
             pump.Dtm.ItemListRequest("released");
             pump.Dtm.ReadRequest("released read", Select("1"));
+            pump.Dtm.WriteRequest("released write", Items("1=5"));
             Assert.Equal("", pump.Frame.WaitForResponse("released", 0));
             Assert.Equal("", pump.Frame.WaitForResponse("released read", 0));
+            Assert.Equal("", pump.Frame.WaitForResponse("released write", 0));
         }
     }
 }

@@ -525,6 +525,11 @@ namespace SELBERO.DTM.Dtm
                         m_JobList.Remove(invokeId);
                     }
                 }
+                IDtmSingleDeviceDataAccessEvents events = this.FDTContainer as IDtmSingleDeviceDataAccessEvents;
+                if (events != null)
+                {
+                    events.OnWriteResponse(invokeId, "");
+                }
             }
         }
 
