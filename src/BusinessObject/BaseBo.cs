@@ -61,7 +61,7 @@ namespace SELBERO.DTM.BusinessObject
 
 
 
-		private SELBERO.Language.DianavLoc m_DianavLoc;
+		private SELBERO.Language.LanguageList m_LanguageList;
 
 
 
@@ -121,13 +121,13 @@ namespace SELBERO.DTM.BusinessObject
 
 
 
-		private void InitializeDianavLoc()
+		private void InitializeLanguageList()
 		{
 			lock(m_LockObject)
 			{
-				if (m_DianavLoc==null)
+				if (m_LanguageList==null)
 				{
-					m_DianavLoc= new DianavLoc(DataPath);
+					m_LanguageList= new LanguageList(DataPath);
 				}
 			}
 		}
@@ -253,12 +253,12 @@ namespace SELBERO.DTM.BusinessObject
 			}
 		}
 
-		public DianavLoc DianavLoc
+		public LanguageList LanguageList
 		{
 			get
 			{
-				InitializeDianavLoc();
-				return m_DianavLoc;
+				InitializeLanguageList();
+				return m_LanguageList;
 			}
 		}
 

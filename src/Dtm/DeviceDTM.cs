@@ -58,7 +58,7 @@ namespace SELBERO.DTM.Dtm
                 BaseBo baseBo = base.BOModule as BaseBo;
                 if (baseBo != null)
                 {
-                    langString = baseBo.DianavLoc.GetLangStringFromLangId(langId);
+                    langString = baseBo.LanguageList.GetLangStringFromLangId(langId);
                 }
             }
             if (langString == "")

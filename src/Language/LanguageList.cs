@@ -8,13 +8,13 @@ namespace SELBERO.Language
     /// and the language string (Name).
     /// </summary>
     [System.Runtime.InteropServices.ComVisible(false)]
-    public class DianavLoc
+    public class LanguageList
     {
         const string CLANGUAGEFILE = "Languages.xml";
 
         private XmlDocument m_Languages;
 
-        public DianavLoc(string datapath)
+        public LanguageList(string datapath)
         {
             string filename = Path.Combine(datapath, CLANGUAGEFILE);
             if (File.Exists(filename))
