@@ -8,7 +8,7 @@ using SELBERO.DTM.General;
 namespace SELBERO.DTM.DeviceDescription
 {
     /// <summary>
-    /// Container class. Filenames and name come usual from the DeviceCatalog.xml
+    /// Container class. Filenames and name come usual from the Devicelist.xml
     /// </summary>
     [System.Runtime.InteropServices.ComVisible(false)]
     public class DeviceDescriptor : DisposableBaseClass
@@ -57,7 +57,7 @@ namespace SELBERO.DTM.DeviceDescription
         /// </param>
         public DeviceDescriptor(XmlElement deviceelement, string datapath, string id = "")
         {
-            bool usetominclude = true;
+            bool useidfolder = true;
 
             if (deviceelement.HasAttribute(CVERSIONDATE))
             {
@@ -74,12 +74,12 @@ namespace SELBERO.DTM.DeviceDescription
             if (deviceelement.HasAttribute(CID))
             {
                 m_Id = deviceelement.GetAttribute(CID);
-                usetominclude = m_Id != "";
+                useidfolder = m_Id != "";
             }
             else if (id == "")
             {
                 m_Id = Guid.NewGuid().ToString();
-                usetominclude = false;
+                useidfolder = false;
                 m_IdGenerated = true;
             }
             else
@@ -103,7 +103,7 @@ namespace SELBERO.DTM.DeviceDescription
                 m_DevicePicture = deviceelement.GetAttribute(CDEVICEPICTURE);
                 if (m_DevicePicture != "")
                 {
-                    if (usetominclude)
+                    if (useidfolder)
                         m_DevicePicture = m_Id + @"\" + m_DevicePicture;
                    
                     m_DevicePicture = Path.Combine(datapath, m_DevicePicture);
@@ -114,7 +114,7 @@ namespace SELBERO.DTM.DeviceDescription
                 m_DeviceIcon = deviceelement.GetAttribute(CDEVICEICON);
                 if (m_DeviceIcon != "")
                 {
-                    if (usetominclude)
+                    if (useidfolder)
                         m_DeviceIcon = m_Id + @"\" + m_DeviceIcon;
                     m_DeviceIcon = Path.Combine(datapath, m_DeviceIcon);
                 }
@@ -124,7 +124,7 @@ namespace SELBERO.DTM.DeviceDescription
                 m_DefFilename = deviceelement.GetAttribute(CDEFVALUES);
                 if (m_DefFilename != "")
                 {
-                    if (usetominclude)
+                    if (useidfolder)
                         m_DefFilename = m_Id + @"\" + m_DefFilename;
                     m_DefFilename = Path.Combine(datapath, m_DefFilename);
                 }
@@ -134,7 +134,7 @@ namespace SELBERO.DTM.DeviceDescription
                 m_RangeFilename = deviceelement.GetAttribute(CRANGEVALUES);
                 if (m_RangeFilename != "")
                 {
-                    if (usetominclude)
+                    if (useidfolder)
                         m_RangeFilename = m_Id + @"\" + m_RangeFilename;
                     m_RangeFilename = Path.Combine(datapath, m_RangeFilename);
                 }
@@ -152,7 +152,7 @@ namespace SELBERO.DTM.DeviceDescription
                 m_DefHelpFilename = deviceelement.GetAttribute(CDEFHELPFILE);
                 if (m_DefHelpFilename != "")
                 {
-                    if (usetominclude)
+                    if (useidfolder)
                         m_DefHelpFilename = m_Id + @"\" + m_DefHelpFilename;
                     m_DefHelpFilename = datapath + m_DefHelpFilename;
                 }

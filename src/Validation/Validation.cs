@@ -244,11 +244,11 @@ namespace SELBERO.DTM.Validation
                     varelement = (XmlElement)doc.DocumentElement.SelectSingleNode("//VARIABLES");
                     if (varelement != null)
                     {
-                        foreach (XmlElement varduty in varelement.ChildNodes)
+                        foreach (XmlElement variableelement in varelement.ChildNodes)
                         {
-                            if ((varduty.Name == "VARIABLE") && (varduty.HasAttribute("Name")))
+                            if ((variableelement.Name == "VARIABLE") && (variableelement.HasAttribute("Name")))
                             {
-                                varname = varduty.GetAttribute("Name");
+                                varname = variableelement.GetAttribute("Name");
                                 if (varname != "")
                                 {
                                     varid = dtm.BOModule.GetIdByName(DATASET.DSGLOBAL, varname);
@@ -256,7 +256,7 @@ namespace SELBERO.DTM.Validation
                                     {
                                         if (!m_RangeList.Contains(varid))
                                         {
-                                            m_RangeList.Add(varid, new ValidationParameter(Tracer, dtm, varname, varduty));
+                                            m_RangeList.Add(varid, new ValidationParameter(Tracer, dtm, varname, variableelement));
                                         }
                                     }
                                 }
@@ -550,15 +550,15 @@ namespace SELBERO.DTM.Validation
                 if (m_ValidationObject != null)
                 {
                     intvalue = datavalue.ToFloat();
-                    float valuection = 0;
+                    float valueofcontrol = 0;
 
                     if ((addvars != null) && addvars.ContainsKey(m_ValidationObject.Name))
                     {
-                        valuection = addvars[m_ValidationObject.Name].ToFloat();
+                        valueofcontrol = addvars[m_ValidationObject.Name].ToFloat();
                     }
                     else
                     {
-                        valuection = m_ValidationObject.Float;
+                        valueofcontrol = m_ValidationObject.Float;
                     }
 
                     if (m_ValidationAddObject != null)
@@ -574,9 +574,9 @@ namespace SELBERO.DTM.Validation
                             valueadd = m_ValidationAddObject.Float;
                         }
 
-                        valuection += valueadd;
+                        valueofcontrol += valueadd;
                     }
-                    if (intvalue >= valuection)
+                    if (intvalue >= valueofcontrol)
                     {
                         validationok = true;
                     }
@@ -903,15 +903,15 @@ namespace SELBERO.DTM.Validation
                 if (m_ValidationObject != null)
                 {
                     intvalue = datavalue.ToFloat();
-                    float valuection = 0;
+                    float valueofcontrol = 0;
 
                     if ((addvars != null) && addvars.ContainsKey(m_ValidationObject.Name))
                     {
-                        valuection = addvars[m_ValidationObject.Name].ToFloat();
+                        valueofcontrol = addvars[m_ValidationObject.Name].ToFloat();
                     }
                     else
                     {
-                        valuection = m_ValidationObject.Float;
+                        valueofcontrol = m_ValidationObject.Float;
                     }
 
                     if (m_ValidationDiffObject != null)
@@ -927,9 +927,9 @@ namespace SELBERO.DTM.Validation
                             valueadd = m_ValidationDiffObject.Float;
                         }
 
-                        valuection -= valueadd;
+                        valueofcontrol -= valueadd;
                     }
-                    if (intvalue <= valuection)
+                    if (intvalue <= valueofcontrol)
                     {
                         validationok = true;
                     }
