@@ -435,14 +435,14 @@ namespace SELBERO.DTM.BusinessObject
 
 					if(dataitem.ReleaseCommunicationValue!=null)
 					{
-						CWGenericDataType WriteCWobject = (CWGenericDataType)GetObject(DATASET.WRITE,dataitem.VariableId);
+						CWGenericDataType WriteCWobject = GetObject(DATASET.WRITE,dataitem.VariableId);
 						if(WriteCWobject.MakePersistent == PERSISTENT.PERSISENT_NO)
 						{
 							WriteCWobject.Value = dataitem.ReleaseCommunicationValue;							
 						}
 						if(m_SupportOnlineVariables==true)
 						{
-							CWGenericDataType OnlineCWobject = (CWGenericDataType)GetObject(DATASET.ONLINE,dataitem.VariableId);
+							CWGenericDataType OnlineCWobject = GetObject(DATASET.ONLINE,dataitem.VariableId);
 							OnlineCWobject.Value = dataitem.ReleaseCommunicationValue;
 						}
 

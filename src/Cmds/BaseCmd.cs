@@ -153,14 +153,10 @@ namespace SELBERO.DTM.Cmds
         /// <returns></returns>
         protected override bool Dispose(bool disposing)
         {
-            bool success = false;
             m_Bo = null;
             m_VarList = null;
             m_EnumTranslatorHash = null;
-
-
-            success = true;
-            return success;
+            return true;
         }
         #endregion
 

@@ -32,9 +32,7 @@ namespace SELBERO.DTM.Dtm
 
         protected override bool HandleIDtm_PrepareToRelease()
         {
-            bool bRet = false;
-            bRet = ((clsInvokeManager)base.JobManager).QueueJob(new clsAsyncJob(0, "PrepareToReleaseJob", new delAsyncJobExecute(this.JobManager_PrepareToRelease)));
-            return bRet;
+            return base.JobManager.QueueJob(new clsAsyncJob(0, "PrepareToReleaseJob", new delAsyncJobExecute(this.JobManager_PrepareToRelease)));
         }
 
         private bool JobManager_PrepareToRelease(clsAsyncJob Job, bool bSynchronous)
@@ -126,8 +124,7 @@ namespace SELBERO.DTM.Dtm
             catch (Exception)
             {
             }
-            int itemCount = itemIds.Count;
-            if (itemCount > 0)
+            if (itemIds.Count > 0)
             {
                 XmlWriterSettings settings = new XmlWriterSettings();
                 settings.Indent = true;
@@ -249,8 +246,7 @@ namespace SELBERO.DTM.Dtm
             catch (Exception)
             {
             }
-            int resultCount = results.Count;
-            if (resultCount > 0)
+            if (results.Count > 0)
             {
                 XmlWriterSettings settings = new XmlWriterSettings();
                 settings.Indent = true;
@@ -303,7 +299,7 @@ namespace SELBERO.DTM.Dtm
             {
                 m_JobList[invokeId] = false;
             }
-            if (!((clsInvokeManager)base.JobManager).QueueJob((clsAsyncJob)new AsyncJob(0, "IDtmSingleDeviceDataAccess_ItemListRequest", new delAsyncJobExecute(this.JobManager_ItemListRequest), invokeId)))
+            if (!base.JobManager.QueueJob(new AsyncJob(0, "IDtmSingleDeviceDataAccess_ItemListRequest", new delAsyncJobExecute(this.JobManager_ItemListRequest), invokeId)))
             {
                 lock (m_JobList)
                 {
@@ -393,7 +389,7 @@ namespace SELBERO.DTM.Dtm
             {
                 m_JobList[invokeId] = false;
             }
-            if (!((clsInvokeManager)base.JobManager).QueueJob((clsAsyncJob)new AsyncJob(0, "IDtmSingleDeviceDataAccess_ReadRequest", new delAsyncJobExecute(this.JobManager_ReadRequest), new General.Tuple<string, string>(invokeId, itemSelectionList))))
+            if (!base.JobManager.QueueJob(new AsyncJob(0, "IDtmSingleDeviceDataAccess_ReadRequest", new delAsyncJobExecute(this.JobManager_ReadRequest), new General.Tuple<string, string>(invokeId, itemSelectionList))))
             {
                 lock (m_JobList)
                 {
@@ -443,11 +439,10 @@ namespace SELBERO.DTM.Dtm
                             catch (Exception)
                             {
                             }
-                            int itemCount = itemIds.Count;
                             string response = "";
                             try
                             {
-                                if (itemCount > 0)
+                                if (itemIds.Count > 0)
                                 {
                                     XmlWriterSettings settings = new XmlWriterSettings();
                                     settings.Indent = true;
@@ -516,7 +511,7 @@ namespace SELBERO.DTM.Dtm
             {
                 m_JobList[invokeId] = false;
             }
-            if (!((clsInvokeManager)base.JobManager).QueueJob((clsAsyncJob)new AsyncJob(0, "IDtmSingleDeviceDataAccess_WriteRequest", new delAsyncJobExecute(this.JobManager_WriteRequest), new General.Tuple<string, string>(invokeId, itemList))))
+            if (!base.JobManager.QueueJob(new AsyncJob(0, "IDtmSingleDeviceDataAccess_WriteRequest", new delAsyncJobExecute(this.JobManager_WriteRequest), new General.Tuple<string, string>(invokeId, itemList))))
             {
                 lock (m_JobList)
                 {
@@ -635,11 +630,10 @@ namespace SELBERO.DTM.Dtm
                             catch (Exception)
                             {
                             }
-                            int resultCount = results.Count;
                             string response = "";
                             try
                             {
-                                if (resultCount > 0)
+                                if (results.Count > 0)
                                 {
                                     XmlWriterSettings settings = new XmlWriterSettings();
                                     settings.Indent = true;

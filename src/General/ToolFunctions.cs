@@ -201,61 +201,61 @@ namespace SELBERO.DTM.General
                         switch (chars[index++])
                         {
                             case '0':
-                                result[count++] += (byte)0;
+                                result[count++] += 0;
                                 break;
                             case '1':
-                                result[count++] += (byte)1;
+                                result[count++] += 1;
                                 break;
                             case '2':
-                                result[count++] += (byte)2;
+                                result[count++] += 2;
                                 break;
                             case '3':
-                                result[count++] += (byte)3;
+                                result[count++] += 3;
                                 break;
                             case '4':
-                                result[count++] += (byte)4;
+                                result[count++] += 4;
                                 break;
                             case '5':
-                                result[count++] += (byte)5;
+                                result[count++] += 5;
                                 break;
                             case '6':
-                                result[count++] += (byte)6;
+                                result[count++] += 6;
                                 break;
                             case '7':
-                                result[count++] += (byte)7;
+                                result[count++] += 7;
                                 break;
                             case '8':
-                                result[count++] += (byte)8;
+                                result[count++] += 8;
                                 break;
                             case '9':
-                                result[count++] += (byte)9;
+                                result[count++] += 9;
                                 break;
                             case 'A':
                             case 'a':
-                                result[count++] += (byte)10;
+                                result[count++] += 10;
                                 break;
                             case 'B':
                             case 'b':
-                                result[count++] += (byte)11;
+                                result[count++] += 11;
                                 break;
                             case 'C':
                             case 'c':
-                                result[count++] += (byte)12;
+                                result[count++] += 12;
                                 break;
                             case 'D':
                             case 'd':
-                                result[count++] += (byte)13;
+                                result[count++] += 13;
                                 break;
                             case 'E':
                             case 'e':
-                                result[count++] += (byte)14;
+                                result[count++] += 14;
                                 break;
                             case 'F':
                             case 'f':
-                                result[count++] += (byte)15;
+                                result[count++] += 15;
                                 break;
                             default:
-                                result[count++] += (byte)0;
+                                result[count++] += 0;
                                 break;
                         }
                     }
@@ -601,10 +601,10 @@ namespace SELBERO.DTM.General
             if (barray != null && barray.Length >= startindex + 4)
             {
                 byte[] brev = new byte[4];
-                brev[0] = (byte)barray[3 + startindex];
-                brev[1] = (byte)barray[2 + startindex];
-                brev[2] = (byte)barray[1 + startindex];
-                brev[3] = (byte)barray[0 + startindex];
+                brev[0] = barray[3 + startindex];
+                brev[1] = barray[2 + startindex];
+                brev[2] = barray[1 + startindex];
+                brev[3] = barray[0 + startindex];
 
                 uidata = BitConverter.ToUInt32(brev, 0);
             }
@@ -647,10 +647,10 @@ namespace SELBERO.DTM.General
             if (barray != null && barray.Length >= startindex + 4)
             {
                 byte[] brev = new byte[4];
-                brev[0] = (byte)barray[3 + startindex];
-                brev[1] = (byte)barray[2 + startindex];
-                brev[2] = (byte)barray[1 + startindex];
-                brev[3] = (byte)barray[0 + startindex];
+                brev[0] = barray[3 + startindex];
+                brev[1] = barray[2 + startindex];
+                brev[2] = barray[1 + startindex];
+                brev[3] = barray[0 + startindex];
 
                 idata = BitConverter.ToInt32(brev, 0);
             }
@@ -766,9 +766,7 @@ namespace SELBERO.DTM.General
         /// <returns>associated resource-string</returns>
         public static string GetLabel(this PacResource resource, string menustr)
         {
-            string result = "";
-            result = GetLabel(resource, menustr, "#" + menustr + "#", true);
-            return result;
+            return GetLabel(resource, menustr, "#" + menustr + "#", true);
         }
 
         /// <summary>

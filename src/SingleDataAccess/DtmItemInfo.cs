@@ -116,7 +116,7 @@ namespace SELBERO.DTM.SingleDataAccess
         {
             if (ReadAccess)
             {
-                CWGenericDataType item = ((CWBaseBusinessObject)bo).GetObject(Dataset, m_VarId);
+                CWGenericDataType item = bo.GetObject(Dataset, m_VarId);
                 AddXmlFragment(xw, m_Id, Data.enumFDTQualityBits.Type_good,
                                     new Data.FDTDataTypeVariant(this, item));
             }

@@ -384,7 +384,7 @@ namespace SELBERO.DTM.Validation
                     }
                     else
                     {
-                        valueofcontrol = ((object)m_ValidationObject.Value).ToFloat();
+                        valueofcontrol = m_ValidationObject.Value.ToFloat();
                     }
 
                     if (m_DisableGreaterValueFlag && (m_DisableGreaterValue == valueofcontrol))
@@ -708,7 +708,7 @@ namespace SELBERO.DTM.Validation
                     }
                     else
                     {
-                        valueofcontrol = ((object)m_ValidationObject.Value).ToFloat();
+                        valueofcontrol = m_ValidationObject.Value.ToFloat();
                     }
 
                     if (m_DisableLesserValueFlag && (m_DisableLesserValue == valueofcontrol))
@@ -733,8 +733,8 @@ namespace SELBERO.DTM.Validation
                             }
                             else
                             {
-                                int valueofcontrolint = ((object)valueofcontrol).ToInt();
-                                int intvalueofvalue = ((object)intvalue).ToInt();
+                                int valueofcontrolint = valueofcontrol.ToInt();
+                                int intvalueofvalue = intvalue.ToInt();
                                 if (valueofcontrolint % 2 == 0)
                                 {
                                     if (intvalueofvalue < (valueofcontrolint / 2))
