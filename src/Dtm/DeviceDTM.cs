@@ -90,7 +90,7 @@ namespace SELBERO.DTM.Dtm
                 using (XmlWriter writer = XmlWriter.Create(stringWriter, settings))
                 {
                     writer.WriteStartElement("FDT", "x-schema:DTMItemListSchema.xml");
-                    writer.WriteAttributeString("fdt", "http://www.w3.org/2000/xmlns/", "x-schema:FDTDataTypesSchema.xml");
+                    writer.WriteAttributeString("fdt", "http://www.w3.org/2000/xmlns/", FDTDataTypeBase.CNS_DATATYPES);
                     writer.WriteStartElement("DtmItemInfoList");
                     foreach (KeyValuePair<string, DtmItemInfo> item in ((BaseBo)base.BOModule).InstanceDataInfoList)
                     {
@@ -134,7 +134,7 @@ namespace SELBERO.DTM.Dtm
                     using (XmlWriter writer = XmlWriter.Create(stringWriter, settings))
                     {
                         writer.WriteStartElement("FDT", "x-schema:DTMItemListSchema.xml");
-                        writer.WriteAttributeString("fdt", "http://www.w3.org/2000/xmlns/", "x-schema:FDTDataTypesSchema.xml");
+                        writer.WriteAttributeString("fdt", "http://www.w3.org/2000/xmlns/", FDTDataTypeBase.CNS_DATATYPES);
                         writer.WriteStartElement("DtmItemList");
                         foreach (string itemId in itemIds)
                         {
@@ -256,7 +256,7 @@ namespace SELBERO.DTM.Dtm
                     using (XmlWriter writer = XmlWriter.Create(stringWriter, settings))
                     {
                         writer.WriteStartElement("FDT", "x-schema:DTMItemListSchema.xml");
-                        writer.WriteAttributeString("fdt", "http://www.w3.org/2000/xmlns/", "x-schema:FDTDataTypesSchema.xml");
+                        writer.WriteAttributeString("fdt", "http://www.w3.org/2000/xmlns/", FDTDataTypeBase.CNS_DATATYPES);
                         writer.WriteStartElement("DtmItemList");
                         foreach (General.Tuple<string, FDTDataTypeBase> itemResult in results)
                         {
@@ -340,7 +340,7 @@ namespace SELBERO.DTM.Dtm
                                     using (XmlWriter writer = XmlWriter.Create(stringWriter, settings))
                                     {
                                         writer.WriteStartElement("FDT", "x-schema:DTMItemListSchema.xml");
-                                        writer.WriteAttributeString("fdt", "http://www.w3.org/2000/xmlns/", "x-schema:FDTDataTypesSchema.xml");
+                                        writer.WriteAttributeString("fdt", "http://www.w3.org/2000/xmlns/", FDTDataTypeBase.CNS_DATATYPES);
                                         writer.WriteStartElement("DtmItemInfoList");
                                         foreach (KeyValuePair<string, DtmItemInfo> item in ((BaseBo)base.BOModule).DeviceDataInfoList)
                                         {
@@ -452,7 +452,7 @@ namespace SELBERO.DTM.Dtm
                                         using (XmlWriter writer = XmlWriter.Create(stringWriter, settings))
                                         {
                                             writer.WriteStartElement("FDT", "x-schema:DTMItemListSchema.xml");
-                                            writer.WriteAttributeString("fdt", "http://www.w3.org/2000/xmlns/", "x-schema:FDTDataTypesSchema.xml");
+                                            writer.WriteAttributeString("fdt", "http://www.w3.org/2000/xmlns/", FDTDataTypeBase.CNS_DATATYPES);
                                             writer.WriteStartElement("DtmItemList");
                                             foreach (string itemId in itemIds)
                                             {
@@ -643,7 +643,7 @@ namespace SELBERO.DTM.Dtm
                                         using (XmlWriter writer = XmlWriter.Create(stringWriter, settings))
                                         {
                                             writer.WriteStartElement("FDT", "x-schema:DTMItemListSchema.xml");
-                                            writer.WriteAttributeString("fdt", "http://www.w3.org/2000/xmlns/", "x-schema:FDTDataTypesSchema.xml");
+                                            writer.WriteAttributeString("fdt", "http://www.w3.org/2000/xmlns/", FDTDataTypeBase.CNS_DATATYPES);
                                             writer.WriteStartElement("DtmItemList");
                                             foreach (General.Tuple<string, FDTDataTypeBase> itemResult in results)
                                             {

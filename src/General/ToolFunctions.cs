@@ -709,7 +709,7 @@ namespace SELBERO.DTM.General
         {
             string result = "";
             int i;
-            if (scope == "") scope = "GLOBAL";
+            if (scope == "") scope = Consts.CLANG_SCOPE;
             result = resource.GetResourceLabel(scope, entryname);
             if (result == null)
             {

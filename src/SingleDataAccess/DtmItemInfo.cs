@@ -67,12 +67,12 @@ namespace SELBERO.DTM.SingleDataAccess
         public static void AddXmlFragment(XmlWriter xw, string id, Data.enumFDTQualityBits quality, Data.FDTDataTypeBase dataitem)
         {
             xw.WriteStartElement("DtmItem");
-            xw.WriteAttributeString("id", "x-schema:FDTDataTypesSchema.xml", id);
+            xw.WriteAttributeString("id", Data.FDTDataTypeBase.CNS_DATATYPES, id);
             xw.WriteStartElement("TimeStamp");
-            xw.WriteAttributeString("time", "x-schema:FDTDataTypesSchema.xml", DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss"));
+            xw.WriteAttributeString("time", Data.FDTDataTypeBase.CNS_DATATYPES, DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss"));
             xw.WriteEndElement();
             xw.WriteStartElement("Quality");
-            xw.WriteAttributeString("qualityBits", quality.ToString().Substring("Type_".Length));
+            xw.WriteAttributeString("qualityBits", quality.ToString().Substring(Data.FDTDataTypeBase.CTYPE_PREFIX.Length));
             xw.WriteEndElement();
 
             dataitem.AddXmlFragment(xw);
@@ -89,25 +89,25 @@ namespace SELBERO.DTM.SingleDataAccess
         public void AddXmlInfo(XmlWriter xw)
         {
             xw.WriteStartElement("DtmItemInfo");
-            xw.WriteAttributeString("id", "x-schema:FDTDataTypesSchema.xml", m_Id);
-            xw.WriteAttributeString("name", "x-schema:FDTDataTypesSchema.xml", m_Name);
-            xw.WriteAttributeString("dataType", "x-schema:FDTDataTypesSchema.xml", DataType.ToString().Substring("Type_".Length));
-            xw.WriteAttributeString("itemType", m_ItemType.ToString().Substring("Type_".Length));
-            xw.WriteAttributeString("readAccess", "x-schema:FDTDataTypesSchema.xml", m_ReadAccess ? "1" : "0");
-            xw.WriteAttributeString("writeAccess", "x-schema:FDTDataTypesSchema.xml", m_WriteAccess ? "1" : "0");
+            xw.WriteAttributeString("id", Data.FDTDataTypeBase.CNS_DATATYPES, m_Id);
+            xw.WriteAttributeString("name", Data.FDTDataTypeBase.CNS_DATATYPES, m_Name);
+            xw.WriteAttributeString("dataType", Data.FDTDataTypeBase.CNS_DATATYPES, DataType.ToString().Substring(Data.FDTDataTypeBase.CTYPE_PREFIX.Length));
+            xw.WriteAttributeString("itemType", m_ItemType.ToString().Substring(Data.FDTDataTypeBase.CTYPE_PREFIX.Length));
+            xw.WriteAttributeString("readAccess", Data.FDTDataTypeBase.CNS_DATATYPES, m_ReadAccess ? "1" : "0");
+            xw.WriteAttributeString("writeAccess", Data.FDTDataTypeBase.CNS_DATATYPES, m_WriteAccess ? "1" : "0");
             if (!string.IsNullOrEmpty(m_Label))
             {
                 xw.WriteAttributeString("label", m_Label);
             }
             if (!string.IsNullOrEmpty(m_ApplicationDomain) && !string.IsNullOrEmpty(m_SemanticId))
             {
-                xw.WriteStartElement("SemanticInformation", "x-schema:FDTDataTypesSchema.xml");
+                xw.WriteStartElement("SemanticInformation", Data.FDTDataTypeBase.CNS_DATATYPES);
                 xw.WriteAttributeString("applicationDomain", m_ApplicationDomain);
                 xw.WriteAttributeString("semanticId", m_SemanticId);
                 xw.WriteEndElement();
             }
             xw.WriteStartElement("ItemKind");
-            xw.WriteAttributeString("itemKind", m_ItemKind.ToString().Substring("Type_".Length));
+            xw.WriteAttributeString("itemKind", m_ItemKind.ToString().Substring(Data.FDTDataTypeBase.CTYPE_PREFIX.Length));
             xw.WriteEndElement();
             xw.WriteEndElement();
         }

@@ -440,7 +440,7 @@ namespace SELBERO.DTM.Validation
 
             if ((m_MessageId != "") && (m_ValidationObject != null))
             {
-                retresult = dtm.Resource.GetLabel("GLOBAL", m_MessageId, m_MessageId
+                retresult = dtm.Resource.GetLabel(Consts.CLANG_SCOPE, m_MessageId, m_MessageId
                     , oldvalue + "|" + dtm.Resource.GetLabel(variablename) + "|" + dtm.Resource.GetLabel(m_ValidationObject.Name) + "|" + m_Offset, false);
             }
             return retresult;
@@ -599,7 +599,7 @@ namespace SELBERO.DTM.Validation
 
             if ((m_MessageId != "") && (m_ValidationObject != null))
             {
-                retresult = dtm.Resource.GetLabel("GLOBAL", m_MessageId, m_MessageId
+                retresult = dtm.Resource.GetLabel(Consts.CLANG_SCOPE, m_MessageId, m_MessageId
                     , oldvalue + "|" + dtm.Resource.GetLabel(variablename) + "|" + dtm.Resource.GetLabel(m_ValidationObject.Name), false);
             }
             return retresult;
@@ -794,7 +794,7 @@ namespace SELBERO.DTM.Validation
 
             if ((m_MessageId != "") && (m_ValidationObject != null))
             {
-                retresult = dtm.Resource.GetLabel("GLOBAL", m_MessageId, m_MessageId
+                retresult = dtm.Resource.GetLabel(Consts.CLANG_SCOPE, m_MessageId, m_MessageId
                     , oldvalue + "|" + dtm.Resource.GetLabel(variablename) + "|" + dtm.Resource.GetLabel(m_ValidationObject.Name) + "|" + m_Offset, false);
             }
             return retresult;
@@ -953,7 +953,7 @@ namespace SELBERO.DTM.Validation
 
             if ((m_MessageId != "") && (m_ValidationObject != null))
             {
-                retresult = dtm.Resource.GetLabel("GLOBAL", m_MessageId, m_MessageId
+                retresult = dtm.Resource.GetLabel(Consts.CLANG_SCOPE, m_MessageId, m_MessageId
                     , oldvalue + "|" + dtm.Resource.GetLabel(variablename) + "|" + dtm.Resource.GetLabel(m_ValidationObject.Name), false);
             }
             return retresult;

@@ -199,7 +199,7 @@ namespace SELBERO.DTM.Validation
                     realmin = (double)m_MinList[0];
                     realmax = (double)m_MaxList[0];
                 }
-                strMessage = ToolFunctions.GetLabel(dtm.Resource, "GLOBAL", m_MessageId, m_MessageId, oldvalue.ToString()+"|"+ ToolFunctions.GetLabel(dtm.Resource, variablename)+"|"+realmin.ToString("0.0##")+"|"+realmax.ToString("0.0##"), false);
+                strMessage = ToolFunctions.GetLabel(dtm.Resource, Consts.CLANG_SCOPE, m_MessageId, m_MessageId, oldvalue.ToString()+"|"+ ToolFunctions.GetLabel(dtm.Resource, variablename)+"|"+realmin.ToString("0.0##")+"|"+realmax.ToString("0.0##"), false);
             }
 
             return strMessage;

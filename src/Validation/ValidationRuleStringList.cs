@@ -107,7 +107,7 @@ namespace SELBERO.DTM.Validation
             string strMessage = "";
             if (m_MessageId != "")
             {
-                strMessage = ToolFunctions.GetLabel(dtm.Resource, "GLOBAL", m_MessageId, m_MessageId, oldvalue.ToString() + "|" + ToolFunctions.GetLabel(dtm.Resource, variablename), false);
+                strMessage = ToolFunctions.GetLabel(dtm.Resource, Consts.CLANG_SCOPE, m_MessageId, m_MessageId, oldvalue.ToString() + "|" + ToolFunctions.GetLabel(dtm.Resource, variablename), false);
             }
 
             return strMessage;
