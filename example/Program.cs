@@ -55,100 +55,100 @@ namespace Example
             dtm.InitNew("Pump A");
             PumpBo bo = dtm.Bo;
 
-            Show("2 device", bo.DeviceDescriptor.DeviceName + ", flow " + bo.GetObject(DATASET.WRITE, PumpBo.VarFlow).Value
+            Show("device", bo.DeviceDescriptor.DeviceName + ", flow " + bo.GetObject(DATASET.WRITE, PumpBo.VarFlow).Value
                 + ", validator " + (bo.Validator != null));
 
             bo.WriteGUIValue(DATASET.WRITE, PumpBo.VarFlow, 30f);
-            Show("3 changed after GUI write", bo.DeviceParameterChanged());
+            Show("changed after GUI write", bo.DeviceParameterChanged());
             bo.ResetAllValuesToDefault("");
-            Show("3 flow after reset / default", bo.GetObject(DATASET.WRITE, PumpBo.VarFlow).Value + " / " + bo.GetVariableDefaultValue("VarFlow"));
+            Show("flow after reset / default", bo.GetObject(DATASET.WRITE, PumpBo.VarFlow).Value + " / " + bo.GetVariableDefaultValue("VarFlow"));
 
             CWGenericDataType validation = bo.GetObject(DATASET.WRITE, PumpBo.VarValidation);
-            validation.AddDelegate(changed => { if (changed.String.StartsWith("UPDATE:")) Show("4 answer", changed.String); });
+            validation.AddDelegate(changed => { if (changed.String.StartsWith("UPDATE:")) Show("answer", changed.String); });
             bo.WriteGUIValue(DATASET.WRITE, PumpBo.VarValidation, "1:VarFlow=150");
-            Show("4 last fail", bo.GetObject(DATASET.WRITE, PumpBo.VarLastFail).Value);
+            Show("last fail", bo.GetObject(DATASET.WRITE, PumpBo.VarLastFail).Value);
             bo.WriteGUIValue(DATASET.WRITE, PumpBo.VarValidation, "2:VarHigh=12|VarLow=10");
-            Show("4 last fail", bo.GetObject(DATASET.WRITE, PumpBo.VarLastFail).Value);
-            Show("4 frame messages", string.Join(" / ", frame.ErrorMessages));
+            Show("last fail", bo.GetObject(DATASET.WRITE, PumpBo.VarLastFail).Value);
+            Show("frame messages", string.Join(" / ", frame.ErrorMessages));
 
-            Show("5 message", bo.GetLangStringMsg("MsgSaved", "Pump A|disk"));
-            Show("5 unknown message", bo.GetLangStringMsg("MsgNone", ""));
-            Show("6 languages 1031 / 1036", dtm.GetLangStringFromLangId(1031) + " / " + dtm.GetLangStringFromLangId(1036));
+            Show("message", bo.GetLangStringMsg("MsgSaved", "Pump A|disk"));
+            Show("unknown message", bo.GetLangStringMsg("MsgNone", ""));
+            Show("languages 1031 / 1036", dtm.GetLangStringFromLangId(1031) + " / " + dtm.GetLangStringFromLangId(1036));
 
             bo.OpenModalDialog(3);
             bo.OpenWindow(4);
-            Show("10 frame windows", frame.FunctionCalls.Length + ", last: " + frame.FunctionCalls[1].Replace("\n", " "));
+            Show("frame windows", frame.FunctionCalls.Length + ", last: " + frame.FunctionCalls[1].Replace("\n", " "));
 
             bo.WriteGUIValue(DATASET.WRITE, PumpBo.VarTag, "PUMP-7");
             bo.WriteGUIValue(DATASET.WRITE, PumpBo.VarAddress, (byte)5);
-            Show("11 tag / address", dtm.Parameter.Tag + " / " + dtm.Parameter.Address + " / bus " + dtm.Comm.BusAddress);
+            Show("tag / address", dtm.Parameter.Tag + " / " + dtm.Parameter.Address + " / bus " + dtm.Comm.BusAddress);
             bo.ImportVariables(new XmlSeeker("<FDT xmlns='x-schema:DTMParameterSchema.xml' xmlns:fdt='x-schema:FDTDataTypesSchema.xml'>"
                 + "<DtmDevice fdt:tag='PUMP-9'><BusInformation><SlaveAddress slaveAddress='12'/><MasterSlaveBus busAddress='3'/></BusInformation></DtmDevice></FDT>"), EXPORT.TOPOLOGY);
-            Show("11 imported tag / address", bo.GetExtensionVar(SELBERO.DTM.BusinessObject.enumExtensionVariable.FdtTagName).Value
+            Show("imported tag / address", bo.GetExtensionVar(SELBERO.DTM.BusinessObject.enumExtensionVariable.FdtTagName).Value
                 + " / " + dtm.Parameter.Address + " / " + dtm.Parameter.MasterSlaveAddress);
 
-            Show("13 documentation", bo.GetPrintMenu("MenuRoot").GetPrintXml(dtm));
+            Show("documentation", bo.GetPrintMenu("MenuRoot").GetPrintXml(dtm));
 
-            Show("7 item list", dtm.GetItemList());
-            Show("7 read", dtm.Read(Select));
-            Show("7 write", dtm.Write(Write));
+            Show("item list", dtm.GetItemList());
+            Show("read", dtm.Read(Select));
+            Show("write", dtm.Write(Write));
             dtm.ItemListRequest("list");
             dtm.ReadRequest("read", Select);
             dtm.WriteRequest("write", Write);
-            Show("8 item list", frame.WaitForResponse("list", 5000));
-            Show("8 read", frame.WaitForResponse("read", 5000));
-            Show("8 write", frame.WaitForResponse("write", 5000));
+            Show("item list request", frame.WaitForResponse("list", 5000));
+            Show("read request", frame.WaitForResponse("read", 5000));
+            Show("write request", frame.WaitForResponse("write", 5000));
 
             DeviceChannel device = Device("Pump A");
             List<string> states = new List<string>();
             dtm.Delegates.DelegateStateChanged += (oldState, newState) => states.Add(newState.ToString());
             dtm.SetCommunication(device);
-            Show("12 measured / service handling with communication", bo.GetObject(DATASET.WRITE, PumpBo.VarMeasured).Handling
+            Show("measured / service handling with communication", bo.GetObject(DATASET.WRITE, PumpBo.VarMeasured).Handling
                 + " / " + bo.GetObject(DATASET.WRITE, PumpBo.VarService).Handling);
-            Show("15 connect", dtm.Comm.Connect());
+            Show("connect", dtm.Comm.Connect());
             WaitFor(() => states.Contains("ONLINE"));
-            Show("15 states", string.Join(" ", states));
-            Show("15 measured read on connect", bo.GetObject(DATASET.WRITE, PumpBo.VarMeasured).Value);
+            Show("states", string.Join(" ", states));
+            Show("measured read on connect", bo.GetObject(DATASET.WRITE, PumpBo.VarMeasured).Value);
 
             string gui = frame.OpenGui(1);
             foreach (string measured in new[] { "4.5", "5.5" })
             {
                 device["measured"] = measured;
                 WaitFor(() => measured == bo.GetObject(DATASET.WRITE, PumpBo.VarMeasured).String);
-                Show("17 measured read cyclically", bo.GetObject(DATASET.WRITE, PumpBo.VarMeasured).Value);
+                Show("measured read cyclically", bo.GetObject(DATASET.WRITE, PumpBo.VarMeasured).Value);
             }
             bool enabledChanged = false;
             bo.MeasuredReader.EnabledChanged += (sender, e) => enabledChanged = true;
             bo.MeasuredReader.StartCountDownRead(3);
             WaitFor(() => enabledChanged);
-            Show("17 reader enabled after counting down", bo.MeasuredReader.Enabled);
+            Show("reader enabled after counting down", bo.MeasuredReader.Enabled);
             frame.CloseGui(gui);
 
-            Show("16 upload requested", dtm.Comm.UploadRequest("upload-1", ""));
+            Show("upload requested", dtm.Comm.UploadRequest("upload-1", ""));
             WaitFor(() => dtm.Comm.UploadRequestId == "");
-            Show("16/14 uploaded flow / mode", bo.GetObject(DATASET.WRITE, PumpBo.VarFlow).Value + " / " + bo.GetObject(DATASET.WRITE, PumpBo.VarMode).Value);
+            Show("uploaded flow / mode", bo.GetObject(DATASET.WRITE, PumpBo.VarFlow).Value + " / " + bo.GetObject(DATASET.WRITE, PumpBo.VarMode).Value);
             bo.WriteGUIValue(DATASET.WRITE, PumpBo.VarFlow, 42f);
             bo.WriteGUIValue(DATASET.WRITE, PumpBo.VarMode, (byte)0);
-            Show("16 download requested", dtm.Comm.DownloadRequest("download-1", ""));
+            Show("download requested", dtm.Comm.DownloadRequest("download-1", ""));
             WaitFor(() => dtm.Comm.DownloadRequestId == "");
-            Show("16/14 device flow / mode", device["flow"] + " / " + device["mode"]);
-            Show("11 parameter tag / address on download", dtm.Parameter.Tag + " / " + dtm.Parameter.Address);
+            Show("device flow / mode", device["flow"] + " / " + device["mode"]);
+            Show("parameter tag / address on download", dtm.Parameter.Tag + " / " + dtm.Parameter.Address);
             device["flow"] = "7.25";
-            Show("16 perform upload", dtm.Comm.PerformUpload());
+            Show("perform upload", dtm.Comm.PerformUpload());
             WaitFor(() => 7.25f.Equals(bo.GetObject(DATASET.WRITE, PumpBo.VarFlow).Value));
-            Show("16 uploaded flow", bo.GetObject(DATASET.WRITE, PumpBo.VarFlow).Value);
-            Show("16 upload transactions", string.Join(" ", dtm.Comm.GetUploadTransactions().Select(info => info.Request)));
-            Show("16 download transactions", string.Join(" ", dtm.Comm.GetDownloadTransactions().Select(info => info.Request)));
+            Show("uploaded flow", bo.GetObject(DATASET.WRITE, PumpBo.VarFlow).Value);
+            Show("upload transactions", string.Join(" ", dtm.Comm.GetUploadTransactions().Select(info => info.Request)));
+            Show("download transactions", string.Join(" ", dtm.Comm.GetDownloadTransactions().Select(info => info.Request)));
 
             dtm.ReleaseCommunication();
-            Show("15 states", string.Join(" ", states));
-            Show("12 measured / service handling, measured after release", bo.GetObject(DATASET.WRITE, PumpBo.VarMeasured).Handling
+            Show("states", string.Join(" ", states));
+            Show("measured / service handling, measured after release", bo.GetObject(DATASET.WRITE, PumpBo.VarMeasured).Handling
                 + " / " + bo.GetObject(DATASET.WRITE, PumpBo.VarService).Handling + ", " + bo.GetObject(DATASET.WRITE, PumpBo.VarMeasured).Value);
-            Show("16 upload without connection", dtm.Comm.UploadRequest("upload-2", "") + ", " + frame.ErrorMessages.Last());
+            Show("upload without connection", dtm.Comm.UploadRequest("upload-2", "") + ", " + frame.ErrorMessages.Last());
 
             device.ConnectError = "Device busy";
             dtm.SetCommunication(device);
-            Show("18 refused connect", dtm.Comm.Connect() + ", reason: " + dtm.Comm.ConnectFailure);
+            Show("refused connect", dtm.Comm.Connect() + ", reason: " + dtm.Comm.ConnectFailure);
             dtm.ReleaseCommunication();
 
             string folder = Path.Combine(Path.GetTempPath(), "pump-export");
@@ -157,20 +157,20 @@ namespace Example
             ExportImportDeviceData data = new ExportImportDeviceData(bo.Tracer, bo);
             foreach (string extension in new[] { ".csv", ".txt", ".xml" })
             {
-                Show("19 export to " + extension, data.ExportToFile(Path.Combine(folder, "pump" + extension), enumExportType.UseExtension, "VarRaw"));
+                Show("export to " + extension, data.ExportToFile(Path.Combine(folder, "pump" + extension), enumExportType.UseExtension, "VarRaw"));
                 Console.WriteLine(File.ReadAllText(Path.Combine(folder, "pump" + extension)));
             }
             PumpDtm other = new PumpDtm(PumpDtm.DefaultDataPath);
             new FrameContainer().Load(other, "PUMP_2");
             other.InitNew("Pump A");
-            Show("19 other BO's flow / raw", other.Bo.GetObject(DATASET.WRITE, PumpBo.VarFlow).Value + " / " + other.Bo.GetObject(DATASET.WRITE, PumpBo.VarRaw).Value);
+            Show("other BO's flow / raw", other.Bo.GetObject(DATASET.WRITE, PumpBo.VarFlow).Value + " / " + other.Bo.GetObject(DATASET.WRITE, PumpBo.VarRaw).Value);
             new ExportImportDeviceData(other.Bo.Tracer, other.Bo).ImportFromFile(Path.Combine(folder, "pump.txt"), "VarRaw", "", "");
-            Show("19 imported flow / raw", other.Bo.GetObject(DATASET.WRITE, PumpBo.VarFlow).Value + " / "
+            Show("imported flow / raw", other.Bo.GetObject(DATASET.WRITE, PumpBo.VarFlow).Value + " / "
                 + other.Bo.GetObject(DATASET.WRITE, PumpBo.VarRaw).String.Replace("\n", "|"));
 
-            Show("9 container / release queued", (dtm.FDTContainer == frame) + " / " + dtm.PrepareToRelease());
+            Show("container / release queued", (dtm.FDTContainer == frame) + " / " + dtm.PrepareToRelease());
             for (int i = 0; i < 100 && bo.DeviceDescriptorList != null; i++) Thread.Sleep(20);
-            Show("9 released", bo.DeviceDescriptorList == null);
+            Show("released", bo.DeviceDescriptorList == null);
         }
     }
 }
