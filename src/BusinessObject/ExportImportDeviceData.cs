@@ -213,19 +213,19 @@ namespace SELBERO.DTM.BusinessObject
                                     varid = m_Bo.GetIdByName(CWBaseDefinitions.DATASET.PARAMETER, (string)al[i]);
                                     if (m_Bo.GetCmd(varid) != null)
                                     {
-                                        string sdummy = "";
+                                        string svalue = "";
                                         vm = m_Bo.GetObject(CWBaseDefinitions.DATASET.PARAMETER, varid);
                                         // Statt Standard Gruppentrennzeichen das Standard Dezimalzeichen verwenden.
                                         // ANDI-7309
                                         if (vm.DataType == CWBaseDefinitions.DATATYPES.FLOAT)
                                         {
-                                            sdummy = vm.Float.ToString(CultureInfo.InvariantCulture);
+                                            svalue = vm.Float.ToString(CultureInfo.InvariantCulture);
                                         }
                                         else
                                         {
-                                            sdummy = vm.String;
+                                            svalue = vm.String;
                                         }
-                                        sw.WriteLine("\"" + (string)al[i] + "\"" + m_CSVSeparator + "\"" + sdummy + "\"");
+                                        sw.WriteLine("\"" + (string)al[i] + "\"" + m_CSVSeparator + "\"" + svalue + "\"");
                                     }
                                 }
                                 if (rawvariablename != "")
@@ -260,19 +260,19 @@ namespace SELBERO.DTM.BusinessObject
                                     varid = m_Bo.GetIdByName(CWBaseDefinitions.DATASET.PARAMETER, (string)al[i]);
                                     if (m_Bo.GetCmd(varid) != null)
                                     {
-                                        string sdummy = "";
+                                        string svalue = "";
                                         vm = m_Bo.GetObject(CWBaseDefinitions.DATASET.PARAMETER, varid);
                                         // Statt Standard Gruppentrennzeichen das Standard Dezimalzeichen verwenden.
                                         // ANDI-7309
                                         if (vm.DataType == CWBaseDefinitions.DATATYPES.FLOAT)
                                         {
-                                            sdummy = vm.Float.ToString(CultureInfo.InvariantCulture);
+                                            svalue = vm.Float.ToString(CultureInfo.InvariantCulture);
                                         }
                                         else
                                         {
-                                            sdummy = vm.String;
+                                            svalue = vm.String;
                                         }
-                                        sw.WriteLine((string)al[i] + "=" + sdummy);
+                                        sw.WriteLine((string)al[i] + "=" + svalue);
                                     }
                                 }
                                 if (rawvariablename != "")
@@ -314,7 +314,7 @@ namespace SELBERO.DTM.BusinessObject
                                         varid = m_Bo.GetIdByName(CWBaseDefinitions.DATASET.PARAMETER, (string)al[i]);
                                         if (m_Bo.GetCmd(varid) != null)
                                         {
-                                            string sdummy = "";
+                                            string svalue = "";
                                             vm = m_Bo.GetObject(CWBaseDefinitions.DATASET.PARAMETER, varid);
                                             xw.WriteStartElement("Item");
                                             xw.WriteAttributeString("name", vm.Name);
@@ -328,13 +328,13 @@ namespace SELBERO.DTM.BusinessObject
                                             // ANDI-7309
                                             if (vm.DataType == CWBaseDefinitions.DATATYPES.FLOAT)
                                             {
-                                                sdummy = vm.Float.ToString(CultureInfo.InvariantCulture);
+                                                svalue = vm.Float.ToString(CultureInfo.InvariantCulture);
                                             }
                                             else
                                             {
-                                                sdummy = vm.String;
+                                                svalue = vm.String;
                                             }
-                                            xw.WriteString(sdummy);
+                                            xw.WriteString(svalue);
                                             xw.WriteEndElement();
                                         }
                                     }
