@@ -33,6 +33,7 @@ namespace Tests
             pump.Bo.WriteGUIValue(DATASET.WRITE, PumpBo.VarFlow, 33.75f);
             pump.Bo.WriteGUIValue(DATASET.WRITE, PumpBo.VarMode, (byte)0);
             pump.Bo.WriteGUIValue(DATASET.WRITE, PumpBo.VarRaw, "0A 0B\n0C 0D");
+            pump.Bo.WriteGUIValue(DATASET.WRITE, PumpBo.VarText, "say \"hi\"\nbye");
             return pump;
         }
 
@@ -94,11 +95,12 @@ namespace Tests
                 Assert.Equal(33.75f, other.Value(PumpBo.VarFlow));
                 Assert.Equal((byte)0, other.Value(PumpBo.VarMode));
                 Assert.Equal("0A 0B\n0C 0D\n", other.Value(PumpBo.VarRaw));
+                Assert.Equal(type == 2 ? "say \"hi\"" : "say \"hi\"\nbye", other.Value(PumpBo.VarText));
                 Assert.Empty(other.Frame.ErrorMessages);
             }
 
             Pump pumpB = new Pump("Pump B");
-            Assert.True(ThroughDialog(files[0], 1, () => Data(pumpB).ImportFromFile(rawvariablename: "VarRaw")));
+            Assert.False(ThroughDialog(files[0], 1, () => Data(pumpB).ImportFromFile(rawvariablename: "VarRaw")));
             Assert.Equal(10f, pumpB.Value(PumpBo.VarFlow));
             Assert.Equal(new[] { "The file " + files[0] + " could not be loaded: Devicename Pump A invalid" }, pumpB.Frame.ErrorMessages);
         }
@@ -111,8 +113,9 @@ namespace Tests
             File.WriteAllText(csv, "\"VarFlow\",\"1\"\n");
             string xml = Path.Combine(m_Folder, "other.xml");
             File.WriteAllText(xml, "<Other/>");
-            Assert.True(ThroughDialog(csv, 1, () => Data(pump).ImportFromFile()));
-            Assert.True(ThroughDialog(xml, 3, () => Data(pump).ImportFromFile()));
+            Assert.False(ThroughDialog(csv, 1, () => Data(pump).ImportFromFile()));
+            Assert.False(ThroughDialog(xml, 3, () => Data(pump).ImportFromFile()));
+            Assert.False(Data(pump).ImportFromFile(Path.Combine(m_Folder, "none.txt"), "", "", ""));
             Assert.Equal(new[] { "The file " + csv + " could not be loaded: Devicename not found",
                 "The file " + xml + " could not be loaded: Rootelement DtmData not found" }, pump.Frame.ErrorMessages);
             Assert.Equal(12.5f, pump.Value(PumpBo.VarFlow));

@@ -5,7 +5,7 @@ using System.Text;
 namespace SELBERO.DTM.BusinessObject
 {
     /// <summary>
-    /// Reads the records of a csv file, one line each; quoted fields may hold the separator and doubled quotes.
+    /// Reads the records of a csv file, one line each unless a quoted field goes on; quoted fields may hold the separator, doubled quotes and line breaks.
     /// </summary>
     [System.Runtime.InteropServices.ComVisible(false)]
     public class Csv
@@ -30,9 +30,21 @@ namespace SELBERO.DTM.BusinessObject
             List<string> fields = new List<string>();
             StringBuilder field = new StringBuilder();
             bool quoted = false;
-            for (int i = 0; i < line.Length; i++)
+            for (int i = 0; i <= line.Length; i++)
             {
-                if (line[i] == '"')
+                if (i == line.Length)
+                {
+                    // a quoted field goes on in the next line
+                    string next = quoted ? m_Reader.ReadLine() : null;
+                    if (next == null)
+                    {
+                        break;
+                    }
+                    field.Append('\n');
+                    line = next;
+                    i = -1;
+                }
+                else if (line[i] == '"')
                 {
                     if (quoted && i + 1 < line.Length && line[i + 1] == '"')
                     {

@@ -225,7 +225,7 @@ namespace SELBERO.DTM.BusinessObject
                                         {
                                             svalue = vm.String;
                                         }
-                                        sw.WriteLine("\"" + (string)al[i] + "\"" + m_CSVSeparator + "\"" + svalue + "\"");
+                                        sw.WriteLine("\"" + (string)al[i] + "\"" + m_CSVSeparator + "\"" + svalue.Replace("\"", "\"\"") + "\"");
                                     }
                                 }
                                 if (rawvariablename != "")
@@ -241,7 +241,7 @@ namespace SELBERO.DTM.BusinessObject
                                             {
                                                 if (rv != "")
                                                 {
-                                                    sw.WriteLine("\"" + rawvariablename + "\"" + m_CSVSeparator + "\"" + rv + "\"");
+                                                    sw.WriteLine("\"" + rawvariablename + "\"" + m_CSVSeparator + "\"" + rv.Replace("\"", "\"\"") + "\"");
                                                 }
                                             }
                                         }
@@ -840,8 +840,8 @@ namespace SELBERO.DTM.BusinessObject
                                     break;
                             }
                         }
+                        ret = actionok;
                     }
-                    ret = true;
                 }
                 catch(Exception e)
                 {
