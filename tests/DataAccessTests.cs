@@ -11,6 +11,9 @@ namespace Tests
     {
         private const string Head = "<FDT xmlns='x-schema:DTMItemListSchema.xml' xmlns:fdt='x-schema:FDTDataTypesSchema.xml'>";
 
+        /// <summary>Writes flow as binary data, which the DTM does not take.</summary>
+        private const string BinaryFlow = Head + "<DtmItemList><DtmItem fdt:id='1'><fdt:Variant><fdt:BinaryData binary='00'/></fdt:Variant></DtmItem></DtmItemList></FDT>";
+
         private static string Select(params string[] ids)
         {
             string xml = Head + "<DtmItemSelectionList>";
@@ -59,6 +62,7 @@ namespace Tests
             Assert.Equal("1=33.5, 2=7, 12:Variable is readonly, 99:Variable id not found",
                 Answer(pump.Dtm.Write(Items("1=33.5", "2=7", "12=4", "99=1"))));
             Assert.Equal("2:Invalid value, 1=33.5", Answer(pump.Dtm.Write(Items("2=seven", "1=33.5"))));
+            Assert.Equal("1:Invalid value", Answer(pump.Dtm.Write(BinaryFlow)));
             Assert.Equal(33.5f, pump.Value(PumpBo.VarFlow));
             Assert.Equal(7, pump.Value(PumpBo.VarLow));
             Assert.Equal(0f, pump.Value(PumpBo.VarMeasured));
@@ -72,9 +76,11 @@ namespace Tests
             pump.Dtm.ItemListRequest("list");
             pump.Dtm.ReadRequest("read", Select("3", "12", "2"));
             pump.Dtm.WriteRequest("write", Items("1=x", "3=70", "12=1"));
+            pump.Dtm.WriteRequest("binary", BinaryFlow);
             Assert.Equal("1 float 1 Flow, 3 int 1 High, 12 float 0 Measured", Answer(pump.Frame.WaitForResponse("list", 5000)));
             Assert.Equal("3=90, 12=0, 2:Variable id not found", Answer(pump.Frame.WaitForResponse("read", 5000)));
             Assert.Equal("1:Invalid value, 3=70, 12:Variable is readonly", Answer(pump.Frame.WaitForResponse("write", 5000)));
+            Assert.Equal("1:Invalid value", Answer(pump.Frame.WaitForResponse("binary", 5000)));
             Assert.Equal(70, pump.Value(PumpBo.VarHigh));
         }
 

@@ -210,6 +210,7 @@ namespace SELBERO.DTM.Dtm
 
                                                     default:
                                                         bHasValue = true;
+                                                        error = new FDTDataTypeItemError(new FDTDataTypeItemErrorDescription(enumFDTItemErrorDescription.Type_invalidValue, "Invalid value"));
                                                         break;
                                                 }
                                             }
@@ -594,6 +595,7 @@ namespace SELBERO.DTM.Dtm
 
                                                                     default:
                                                                         bHasValue = true;
+                                                                        error = new FDTDataTypeItemError(new FDTDataTypeItemErrorDescription(enumFDTItemErrorDescription.Type_invalidValue, "Invalid value"));
                                                                         break;
                                                                 }
                                                             }
