@@ -4,6 +4,7 @@ using CWBaseDefinitions;
 using CWGenericBase;
 using Example;
 using SELBERO.DTM.Cmds;
+using SELBERO.DTM.Communication;
 using StandIns;
 using Xunit;
 
@@ -32,6 +33,11 @@ namespace Tests
             Assert.True(twoProtocols.Connect(Program.Device("Pump A", PumpComm.ServiceProtocol, "Example-Serial")));
             Assert.Equal(PumpComm.ServiceProtocol, twoProtocols.Dtm.Comm.CurrentProtocolId);
             Assert.Contains("READ:service", twoProtocols.Dtm.Comm.GetUploadTransactions().Select(info => info.Request));
+            ConnectValidator serviceValidator = twoProtocols.Dtm.Comm.ConnectValidator;
+            twoProtocols.Dtm.ReleaseCommunication();
+            Assert.True(twoProtocols.Connect(Program.Device("Pump A", "Example-Serial")));
+            Assert.Equal("Example-Serial", twoProtocols.Dtm.Comm.CurrentProtocolId);
+            Assert.True(serviceValidator.IsDisposed);
 
             Pump other = new Pump();
             other.Dtm.SetCommunication(Program.Device("Pump B"));
@@ -109,9 +115,11 @@ namespace Tests
             Assert.True(pump.Connect(Program.Device("Pump A")));
             Assert.Equal(new[] { "READ:low,high", "READ:flow", "READ:mode", "READ:setpoint", "READ:text", "READ:raw", "READ:measured" },
                 pump.Dtm.Comm.GetUploadTransactions().Select(info => info.Request));
+            Pump pumpB = new Pump("Pump B");
+            pumpB.Bo.AddCmd(new DeviceValueCmd(pumpB.Bo, "ServiceFirst", new[] { "service" }, PumpBo.VarService) { Protocol = PumpComm.ServiceProtocol }, false, false, false, true);
             Assert.Equal(new[] { "READ:low,high", "WRITE:flow=10", "WRITE:low=20|high=80", "WRITE:mode=AUTO", "WRITE:setpoint=40",
                 "WRITE:text=alpha", "WRITE:raw=", "READ:measured" },
-                new Pump("Pump B").Dtm.Comm.GetDownloadTransactions().Select(info => info.Request));
+                pumpB.Dtm.Comm.GetDownloadTransactions().Select(info => info.Request));
         }
 
         [Fact]
@@ -168,7 +176,8 @@ namespace Tests
             Assert.Equal(HANDLING.HANDLING_READONLY, service.Handling);
             Assert.Equal(-1f, measured.Value);
             Assert.Equal(-1f, pump.Value(PumpBo.VarMeasured, DATASET.ONLINE));
-            Assert.Equal(HANDLING.HANDLING_READ_WRITE, pump.Bo.GetObject(DATASET.ONLINE, PumpBo.VarMeasured).Handling);
+            Assert.Equal(HANDLING.HANDLING_READONLY, pump.Bo.GetObject(DATASET.ONLINE, PumpBo.VarMeasured).Handling);
+            Assert.Equal(HANDLING.HANDLING_READ_WRITE, pump.Bo.GetObject(DATASET.ONLINE, PumpBo.VarService).Handling);
         }
 
         [Fact]

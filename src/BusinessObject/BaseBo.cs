@@ -459,7 +459,7 @@ namespace SELBERO.DTM.BusinessObject
 			
 					if(m_SupportOnlineVariables==true)
 					{
-						if(dataitem.ReadonlyHandling != enumReadOnlyHandling.ReadWrite || dataitem.ReadonlyHandling != enumReadOnlyHandling.ReadOnlyOffline)
+						if(dataitem.ReadonlyHandling != enumReadOnlyHandling.ReadWrite && dataitem.ReadonlyHandling != enumReadOnlyHandling.ReadOnlyOffline)
 						{
 							GetObject(DATASET.ONLINE,dataitem.VariableId).Handling=HANDLING.HANDLING_READ_WRITE;
 						}
@@ -1323,9 +1323,12 @@ namespace SELBERO.DTM.BusinessObject
 							{
 								comm.ResetDownloadRequestId();
 							}
-							foreach (CyclicCmdReader entry in m_CyclicDataReaderList)
+							lock(m_CyclicDataReaderList)
 							{
-								entry.Download(false);
+								foreach (CyclicCmdReader entry in m_CyclicDataReaderList)
+								{
+									entry.Download(false);
+								}
 							}					
 							break;
 						case TBLOCK_STATE.TBLOCK_SUSPENDED:
@@ -1334,9 +1337,12 @@ namespace SELBERO.DTM.BusinessObject
 							break;					
 						case TBLOCK_STATE.TBLOCK_COMPLETED_WITH_USER_CANCEL:
 							//start reading foreground after cancel
-							foreach (CyclicCmdReader entry in m_CyclicDataReaderList)
+							lock(m_CyclicDataReaderList)
 							{
-								entry.Download(true);
+								foreach (CyclicCmdReader entry in m_CyclicDataReaderList)
+								{
+									entry.Download(true);
+								}
 							}
 							break;					
 					}

@@ -255,6 +255,7 @@ namespace SELBERO.DTM.Communication
                                     if (m_ConnectValidator != null)
                                     {
                                         m_ConnectValidator.ValidateFinished -= ConnectValidator_ValidateFinished;
+                                        m_ConnectValidator.Dispose();
                                         m_ConnectValidator = null;
                                     }
                                     CWBaseXMLConverter xmlconverter = null;
@@ -374,6 +375,10 @@ namespace SELBERO.DTM.Communication
                         DTMModule.Events.OnErrorMessage(msg);
                     }
                 }
+                else
+                {
+                    HandleIDtmOnlineParameter_DownloadRequestFailed(invokeId, parameterPath);
+                }
                 Tracer.TraceOut();
             }
             catch (Exception e)
@@ -490,7 +495,7 @@ namespace SELBERO.DTM.Communication
             //First do "PriorityCmds"
             foreach (BaseCmd Cmd in priorityCmds)
             {
-                if (!AddedCmdLst.Contains(Cmd.Hashkey + "_" + Cmd.Hashkey2))
+                if (Cmd.IsCmdSupported(m_CurrentProtocolId) && !AddedCmdLst.Contains(Cmd.Hashkey + "_" + Cmd.Hashkey2))
                 {
                     queue.Enqueue(Cmd.GetReadTransaction(deviceName));
                     AddedCmdLst.Add(Cmd.Hashkey + "_" + Cmd.Hashkey2);
