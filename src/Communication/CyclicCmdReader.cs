@@ -201,21 +201,24 @@ namespace SELBERO.DTM.Communication
                 }
             }
 
-            if (tryStartTimer)
+            lock (m_LockObject)
             {
-                if (m_CommThread == null)
+                if (tryStartTimer)
                 {
-                    m_CommThread = new System.Threading.Thread(ThreadExecutor);
-                    m_CommThread.Start();
+                    if (m_CommThread == null)
+                    {
+                        m_CommThread = new System.Threading.Thread(ThreadExecutor);
+                        m_CommThread.Start();
+                    }
                 }
-            }
 
-            if (tryStopTimer)
-            {
-                if (m_CommThread != null)
+                if (tryStopTimer)
                 {
-                    m_CommThread.Abort();
-                    m_CommThread = null;
+                    if (m_CommThread != null)
+                    {
+                        m_CommThread.Abort();
+                        m_CommThread = null;
+                    }
                 }
             }
         }
@@ -321,6 +324,7 @@ namespace SELBERO.DTM.Communication
                     }
                     catch (Exception)
                     {
+                        m_CmdInvokeId = "";
                     }
 
 
