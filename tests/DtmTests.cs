@@ -3,6 +3,7 @@ using CWGenericBase;
 using Example;
 using SELBERO.DTM.BusinessObject;
 using SELBERO.DTM.General;
+using SELBERO.DTM.Printing;
 using Xunit;
 
 namespace Tests
@@ -88,6 +89,12 @@ namespace Tests
             Assert.DoesNotContain("Raw data", xml);
             Assert.Null(pump.Bo.GetPrintMenu("MenuNone"));
             new System.Xml.XmlDocument().LoadXml(xml);
+
+            PrintRootMenu root = new PrintRootMenu(pump.Bo.Tracer, "MenuRoot");
+            PrintMenu process = new PrintMenu(pump.Bo.Tracer, "MenuProcess");
+            root.AddSubNode(process);
+            root.Dispose();
+            Assert.True(process.IsDisposed);
         }
     }
 }

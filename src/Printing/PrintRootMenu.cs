@@ -23,7 +23,7 @@ namespace SELBERO.DTM.Printing
 
         protected override bool Dispose(bool disposing)
         {
-            return true;
+            return base.Dispose(disposing);
         }
 
         /// <summary>
