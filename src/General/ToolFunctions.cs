@@ -838,6 +838,7 @@ namespace SELBERO.DTM.General
             catch
             {
             }
+            process.Dispose();
             return result;
         }
 
@@ -950,6 +951,7 @@ namespace SELBERO.DTM.General
                 if (registryKey != null)
                 {
                     result = (int)registryKey.GetValue(item, defvalue);
+                    registryKey.Close();
                 }
             }
             catch
@@ -968,6 +970,7 @@ namespace SELBERO.DTM.General
                 if (registryKey != null)
                 {
                     result = registryKey.GetValue(item, defvalue).ToString();
+                    registryKey.Close();
                 }
             }
             catch
@@ -989,6 +992,7 @@ namespace SELBERO.DTM.General
                 if (registryKey != null)
                 {
                     registryKey.SetValue(item, value);
+                    registryKey.Close();
                 }
             }
             catch
