@@ -95,6 +95,19 @@ namespace Tests
             Assert.True(Pump.WaitFor(() => device["setpoint"] == "60"));
         }
 
+        private class RefusingBo : PumpBo
+        {
+            public RefusingBo() : base(PumpDtm.DefaultDataPath) { }
+            public override bool PrepareDownload() { return false; }
+        }
+
+        /// <summary>A pump DTM whose business object refuses to prepare a download.</summary>
+        private class RefusingDtm : SELBERO.DTM.Dtm.DeviceDTM
+        {
+            public readonly PumpComm Comm = new PumpComm();
+            public RefusingDtm() { InitializeModules(new RefusingBo(), Comm, System.IO.Path.Combine(PumpDtm.DefaultDataPath, "Labels.xml")); }
+        }
+
         [Fact]
         public void Requests_without_a_connection_fail_with_the_labelled_message()
         {
@@ -106,6 +119,14 @@ namespace Tests
             Assert.Equal("", pump.Dtm.Comm.UploadRequestId);
             Assert.Equal(new[] { "Reading from the device failed: NO CONNECTION", "Writing to the device failed: NO CONNECTION" },
                 pump.Frame.ErrorMessages);
+
+            FrameContainer frame = new FrameContainer();
+            RefusingDtm refusing = new RefusingDtm();
+            frame.Load(refusing, "PUMP_1");
+            refusing.InitNew("Pump A");
+            Assert.False(refusing.Comm.DownloadRequest("down", ""));
+            Assert.Equal("", refusing.Comm.DownloadRequestId);
+            Assert.Equal(new[] { "Writing to the device failed: START FAILED" }, frame.ErrorMessages);
         }
 
         [Fact]
