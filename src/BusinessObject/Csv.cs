@@ -5,7 +5,7 @@ using System.Text;
 namespace SELBERO.DTM.BusinessObject
 {
     /// <summary>
-    /// Reads the records of a csv file, one line each unless a quoted field goes on; quoted fields may hold the separator, doubled quotes and line breaks.
+    /// Reads the records of a csv file, one line each; quoted fields may hold the separator, doubled quotes and line breaks.
     /// </summary>
     [System.Runtime.InteropServices.ComVisible(false)]
     public class Csv
@@ -34,7 +34,7 @@ namespace SELBERO.DTM.BusinessObject
             {
                 if (i == line.Length)
                 {
-                    // a quoted field goes on in the next line
+                    // a quoted field goes on in the next line, so the record does too
                     string next = quoted ? m_Reader.ReadLine() : null;
                     if (next == null)
                     {
